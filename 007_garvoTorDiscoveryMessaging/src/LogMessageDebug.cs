@@ -1,0 +1,14 @@
+using System;
+
+namespace garvoTor.Discovery.Messaging
+{
+    /// <summary>
+    /// MessageType is not set here; the creator must set it, as it defaults to Debug.
+    /// </summary>
+    public class LogMessageDebug : ILogMessage
+    {
+        public MessageType MessageType { get; set; }
+        public string Message { get; set; }
+        public Exception ExceptionData { get; set; }
+    }
+}

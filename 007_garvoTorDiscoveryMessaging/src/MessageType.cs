@@ -1,0 +1,13 @@
+namespace garvoTor.Discovery.Messaging
+{
+    /// <summary>
+    /// Ordered from least to most severe.
+    /// </summary>
+    public enum MessageType
+    {
+        Debug,
+        Information,
+        Warning,
+        Error
+    }
+}

@@ -7,6 +7,12 @@ namespace garvoTor.Discovery.Messaging
     /// </summary>
     public class LogMessageInformation : ILogMessage
     {
+        public LogMessageInformation(string message, Exception exception = null)
+        {
+            Message = message;
+            ExceptionData = exception;
+        }
+
         public MessageType MessageType { get; set; }
         public string Message { get; set; }
         public Exception ExceptionData { get; set; }

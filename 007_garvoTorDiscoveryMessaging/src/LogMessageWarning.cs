@@ -7,6 +7,12 @@ namespace garvoTor.Discovery.Messaging
     /// </summary>
     public class LogMessageWarning : ILogMessage
     {
+        public LogMessageWarning(string message, Exception exception = null)
+        {
+            Message = message;
+            ExceptionData = exception;
+        }
+
         public MessageType MessageType { get; set; }
         public string Message { get; set; }
         public Exception ExceptionData { get; set; }

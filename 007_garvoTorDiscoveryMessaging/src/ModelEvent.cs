@@ -9,6 +9,7 @@ namespace garvoTor.Discovery.Messaging
         Cancelled,
         Deleted,
         Updated,
-        LastExecutionTimeUpdated
+        LastExecutionTimeUpdated,
+        Refreshed
     }
 }

@@ -5,6 +5,13 @@ namespace garvoTor.Discovery.Models.DiscoveryModels;
 
 public abstract partial class BaseDiscoveryModel : IDiscoveryModel, ICloneable
 {
+    protected BaseDiscoveryModel(Guid id, string name, DateTime? lastExecutionTime)
+    {
+        Id = id;
+        Name = name;
+        LastExecutionTime = lastExecutionTime;
+    }
+
     public Guid Id { get; set; }
 
     [RequiredValidation(nameof(Name))]

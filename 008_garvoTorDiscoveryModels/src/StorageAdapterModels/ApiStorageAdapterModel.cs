@@ -43,6 +43,8 @@ public class ApiStorageAdapterModel : ObservableObject, INotifyDataErrorInfo
         _checkExisting = checkExisting;
     }
 
+    public ApiStorageAdapterModel() : this(string.Empty, string.Empty, string.Empty, string.Empty, string.Empty) { }
+
     [RequiredValidation(nameof(ClientId))]
     public string ClientId
     {

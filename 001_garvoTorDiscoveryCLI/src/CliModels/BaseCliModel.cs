@@ -21,6 +21,12 @@ public class BaseCliModel<TModel> : ObservableObject
     private readonly IMessenger _messenger;
     private SourceSystemModel? _sourceSystemModel;
 
+    public BaseCliModel(TModel model, IMessenger messenger)
+    {
+        _model = model;
+        _messenger = messenger;
+    }
+
     /// <summary>
     /// The discovery model wrapped by this CLI model.
     /// </summary>

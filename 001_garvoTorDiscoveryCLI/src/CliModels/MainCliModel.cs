@@ -281,12 +281,12 @@ public class MainCliModel : IMainCliModel
         // removes the first entry with a matching Id.
         _messenger.Register<ModelMessage<UnityCatalogModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 UnityCatalogCliModels.Add(_unityCatalogCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 // The await means that, for a Modified or Refreshed notice, the log line below
                 // runs only after the reload has finished.
@@ -318,12 +318,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<JsonDirectoryModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 JsonDirectoryCliModels.Add(_jsonDirectoryCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_jsonDirectoryService, JsonDirectoryCliModels, _jsonDirectoryCliModelFactory);
             }
@@ -347,12 +347,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<CsvAwsModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 CsvAwsCliModels.Add(_csvAwsCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_csvAwsService, CsvAwsCliModels, _csvAwsCliModelFactory);
             }
@@ -376,12 +376,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<DeltaParquetAwsModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 DeltaParquetAwsCliModels.Add(_deltaParquetAwsCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_deltaParquetAwsService, DeltaParquetAwsCliModels, _deltaParquetAwsCliModelFactory);
             }
@@ -405,12 +405,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<CsvAzureModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 CsvAzureCliModels.Add(_csvAzureCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_csvAzureService, CsvAzureCliModels, _csvAzureCliModelFactory);
             }
@@ -434,12 +434,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<OracleModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 OracleCliModels.Add(_oracleCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_oracleService,OracleCliModels, _oracleCliModelFactory);
             }
@@ -463,12 +463,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<PostgreSqlModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 PostgreSqlCliModels.Add(_postgreSqlCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_postgreSqlService, PostgreSqlCliModels, _postgreSqlCliModelFactory);
             }
@@ -492,12 +492,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<MySqlModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 MySqlCliModels.Add(_mySqlCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_mySqlService, MySqlCliModels, _mySqlCliModelFactory);
             }
@@ -521,12 +521,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<SnowflakeModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 SnowflakeCliModels.Add(_snowflakeCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_snowflakeService, SnowflakeCliModels, _snowflakeCliModelFactory);
             }
@@ -550,12 +550,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<DeltaParquetFolderAzureModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 DeltaParquetAzureFolderCliModels.Add(_deltaParquetAzureFolderCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_deltaParquetAzureFolderService, DeltaParquetAzureFolderCliModels, _deltaParquetAzureFolderCliModelFactory);
             }
@@ -579,12 +579,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<DeltaParquetFolderModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 DeltaParquetFolderCliModels.Add(_deltaParquetFolderCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_deltaParquetFolderService, DeltaParquetFolderCliModels, _deltaParquetFolderCliModelFactory);
             }
@@ -608,12 +608,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<SqlServerModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 SqlServerCliModels.Add(_sqlServerCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_sqlServerService, SqlServerCliModels, _sqlServerCliModelFactory);
             }
@@ -637,12 +637,12 @@ public class MainCliModel : IMainCliModel
     {
         _messenger.Register<ModelMessage<CsvDirectoryModel>>(this, async (_, message) =>
         {
-            if (message.Event == ModelEvent.Created)
+            if (message.Event == ModelEvent.Added)
             {
                 CsvDirectoryCliModels.Add(_csvDirectoryCliModelFactory.Create(message.Model));
             }
 
-            if (message.Event == ModelEvent.Modified || message.Event == ModelEvent.Refreshed)
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
                 await RefreshCollectionAsync(_csvDirectoryService, CsvDirectoryCliModels, _csvDirectoryCliModelFactory);
             }

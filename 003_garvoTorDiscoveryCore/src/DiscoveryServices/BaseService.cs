@@ -92,7 +92,7 @@ public abstract class BaseService<TModel> : IService<TModel> where TModel : IDis
     {
         // Nothing is persisted here. The cancel event is only broadcast so listeners can discard
         // their edits.
-        messenger.Send(new ModelMessage<TModel>(model, ModelEvent.Cancel));
+        messenger.Send(new ModelMessage<TModel>(model, ModelEvent.Cancelled));
     }
     
     public async Task<List<TModel>> GetAllAsync()

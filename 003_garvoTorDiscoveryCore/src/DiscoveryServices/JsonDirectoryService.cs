@@ -1,7 +1,7 @@
 using garvoTor.Discovery.Core.DiscoveryFileGenerators;
 using garvoTor.Discovery.Core.Storage;
 using garvoTor.Discovery.Core.Services;
-using garvoTor.Json.Schema.Schema;
+using Json.Schema;
 using garvoTor.Discovery.Messaging;
 using garvoTor.Discovery.DAL;
 using garvoTor.Discovery.Models.DataStructureModels;

@@ -1,4 +1,4 @@
-using garvoTor.Json.Schema.Schema;
+using Json.Schema;
 
 namespace garvoTor.Discovery.Core.Services;
 

@@ -1,12 +1,10 @@
 using garvoTor.Discovery.Common.Helpers;
 using garvoTor.Discovery.Config;
-using garvoTor.Discovery.Core;
 using garvoTor.Discovery.Core.DiscoveryFileGenerators;
 using garvoTor.Discovery.Core.DiscoveryServices;
 using garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler;
 using garvoTor.Discovery.Core.Services;
 using garvoTor.Discovery.Core.Services.ConnectionStringBuilders;
-using garvoTor.Discovery.Core.Services.DiscoveryModelSetupServices;
 using garvoTor.Discovery.Core.Storage;
 using garvoTor.Discovery.DAL;
 using garvoTor.Discovery.Database;
@@ -18,6 +16,7 @@ using garvoTor.Discovery.Models.DiscoveryModels.RelationalTableDiscoveryModels;
 using System;
 
 using Microsoft.Extensions.DependencyInjection;
+using Polly;
 
 namespace garvoTor.Discovery.Common.Extensions
 {

@@ -65,12 +65,12 @@ namespace garvoTor.Discovery.Common.Helpers
                 return;
             }
 
-            // The defaults point the job store and discovery file location at the directories
-            // created above.
+            // The defaults point the data storage and discovery file folders at the directories
+            // created above, under the keys SettingsManager reads.
             var dataToWrite = new
             {
-                JobStoreFolder = _settingsManager.DataStorageDirectory,
-                ProviderFileLocation = _settingsManager.DiscoveryFileStorageDirectory
+                DataStorageDirectory = _settingsManager.DataStorageDirectory,
+                DiscoveryFileStorageDirectory = _settingsManager.DiscoveryFileStorageDirectory
             };
 
             // Indented output keeps the settings file readable for manual editing.

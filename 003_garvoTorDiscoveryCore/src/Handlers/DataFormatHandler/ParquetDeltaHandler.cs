@@ -1,5 +1,4 @@
 using garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler;
-using garvoTor.Discovery.Core.Services.FormatDiscovery;
 using garvoTor.Discovery.Models.DataStructureModels;
 using Newtonsoft.Json.Linq;
 using Parquet;
@@ -301,25 +300,37 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         {
             var result = new List<SourceFieldModel>();
             var reader = await ParquetReader.CreateAsync(stream);
-            var columns = await reader.ReadEntireRowGroupAsync();
+            using var rowGroupReader = reader.OpenRowGroupReader(0);
+            var columns = reader.Schema.GetDataFields();
             // Extract partition columns
             var partitionColumns = columns
-                .FirstOrDefault(c => c.Field.Name.Equals("partitionColumns", StringComparison.InvariantCultureIgnoreCase) &&
-                                 c.Field.Path.FirstPart.Equals("metaData", StringComparison.InvariantCultureIgnoreCase));
+                .FirstOrDefault(c => c.Path.ToList().Contains("partitionColumns", StringComparer.InvariantCultureIgnoreCase) &&
+                                 c.Path.FirstPart.Equals("metaData", StringComparison.InvariantCultureIgnoreCase));
             // Extract schema
             var schemaString = columns
-                .FirstOrDefault(c => c.Field.Name.Equals("schemaString", StringComparison.InvariantCultureIgnoreCase) &&
-                                     c.Field.Path.FirstPart.Equals("metaData", StringComparison.InvariantCultureIgnoreCase));
+                .FirstOrDefault(c => c.Name.Equals("schemaString", StringComparison.InvariantCultureIgnoreCase) &&
+                                     c.Path.FirstPart.Equals("metaData", StringComparison.InvariantCultureIgnoreCase));
 
-            if (schemaString is not null && schemaString.DefinedData.GetValue(0) is string definedString)
+            if (schemaString is not null && (await ReadDefinedStringsAsync(rowGroupReader, schemaString)).FirstOrDefault() is string definedString)
             {
                 // Add extracted fields to the dictionary
                 var dict = new Dictionary<string, SchemaField>();
-                ParseSchemaString(definedString, dict, partitionColumns?.DefinedData.GetValue(0) as string[]);
+                ParseSchemaString(definedString, dict, partitionColumns is null ? null : await ReadDefinedStringsAsync(rowGroupReader, partitionColumns));
                 result.AddRange(dict.Select(item => item.Value.ToSourceFieldModel()));
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The values of a string column in the row group that are not null; only the metaData row
+        /// of a checkpoint holds them.
+        /// </summary>
+        private static async Task<string[]> ReadDefinedStringsAsync(ParquetRowGroupReader rowGroupReader, DataField field)
+        {
+            var values = new string[rowGroupReader.GetMetadata(field)!.MetaData!.NumValues];
+            await rowGroupReader.ReadAsync(field, values.AsMemory());
+            return values.Where(value => value is not null).ToArray();
         }
 
         private static SourceFieldModel ParseSourceFieldModel(DataField field)

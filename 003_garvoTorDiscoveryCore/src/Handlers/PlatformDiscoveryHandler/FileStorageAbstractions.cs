@@ -22,16 +22,16 @@ public interface IFileStorage : IDisposable
     Task<List<IOEntry>> ListFiles(
         IOPath? path = null,
         string fileNameMask = "*",
-        bool recurse = false,
+        bool recursive = false,
         CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// When path is null the listing starts at the storage root; recurse also descends into
+    /// When path is null the listing starts at the storage root; recursive also descends into
     /// subdirectories.
     /// </summary>
     Task<List<IOEntry>> ListDirectories(
         IOPath? path = null,
-        bool recurse = false,
+        bool recursive = false,
         CancellationToken cancellationToken = default);
 
     /// <summary>

@@ -28,7 +28,7 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
         public Task<bool> BucketExistsAsync(string bucketName)
         {
             // Checks the bucket named by the argument, not the bucket this handler was built with.
-            return _s3Client.DoesS3BucketExistAsync(bucketName);
+            return Amazon.S3.Util.AmazonS3Util.DoesS3BucketExistV2Async(_s3Client, bucketName);
         }
 
         // When you see "slightly slow" it refers to browsing folder content with these methods (presumably through a API Gateway).

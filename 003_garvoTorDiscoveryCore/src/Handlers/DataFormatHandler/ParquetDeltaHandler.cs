@@ -239,7 +239,12 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                     }
                 }
             }
-            result.AddRange(dict.Select(f => f.Value.ToSourceFieldModel()));
+            // A metaData action after the checkpoint holds the whole newer schema, so it replaces the
+            // checkpoint's fields rather than adding to them.
+            if (dict.Count > 0)
+            {
+                result = dict.Select(f => f.Value.ToSourceFieldModel()).ToList();
+            }
             return result;
         }
 
@@ -329,7 +334,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         private static async Task<string[]> ReadDefinedStringsAsync(ParquetRowGroupReader rowGroupReader, DataField field)
         {
             var values = new string[rowGroupReader.GetMetadata(field)!.MetaData!.NumValues];
-            await rowGroupReader.ReadAsync(field, values.AsMemory());
+            await rowGroupReader.ReadAsync(field, values.AsMemory(), new int[values.Length]);
             return values.Where(value => value is not null).ToArray();
         }
 
@@ -337,7 +342,10 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         {
             // Normalize type
             string fieldType;
-            string clrType = field.ClrType.Name.ToLower();
+            // Parquet.Net 6 reads text and binary columns as ReadOnlyMemory of char and byte.
+            string clrType = field.ClrType == typeof(ReadOnlyMemory<char>) ? "string"
+                : field.ClrType == typeof(ReadOnlyMemory<byte>) ? "byte[]"
+                : field.ClrType.Name.ToLower();
             var schemaElement = field.SchemaElement;
 
             if (clrType == "datetime")

@@ -94,9 +94,10 @@ public class BaseCliModel<TModel> : ObservableObject
         }
         catch (Exception ex)
         {
-            // A failed load is logged and swallowed, so callers do not learn of the failure from
-            // this task.
+            // A failed load is logged and passed on, so the caller can tell the user which
+            // sensitive properties a failed sign-in needs.
             LogException(ex);
+            throw;
         }
     }
 

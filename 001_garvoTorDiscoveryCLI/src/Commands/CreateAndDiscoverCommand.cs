@@ -299,7 +299,11 @@ public class CreateAndDiscoverCommand : Command
             }
 
             // Save the configuration
-            await cliModel.SaveConfigurationAsync();
+            // A refused save (such as a duplicate name) has already logged its error.
+            if (!await cliModel.SaveConfigurationAsync())
+            {
+                return null;
+            }
             _messenger.Send(new LogMessageInformation($"Successfully created discovery configuration '{discoveryName}' of type '{discoveryType}'"));
 
             return cliModel;

@@ -171,7 +171,11 @@ public class CreateCommand : Command
             }
 
             // Save the configuration
-            await cliModel.SaveConfigurationAsync();
+            // A refused save (such as a duplicate name) has already logged its error.
+            if (!await cliModel.SaveConfigurationAsync())
+            {
+                return;
+            }
             _messenger.Send(new LogMessageInformation($"Successfully created discovery configuration '{discoveryName}' of type '{discoveryType}'"));
         }
         catch (Exception ex)

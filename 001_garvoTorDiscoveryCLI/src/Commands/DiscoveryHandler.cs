@@ -187,10 +187,6 @@ namespace garvoTor.Discovery.CLI.Commands
         /// </summary>
         private void ApplySensitiveProperties(ICliModel viewModel, Dictionary<string, string> sensitiveProperties)
         {
-            // Skip if no sensitive properties provided
-            if (sensitiveProperties.Count == 0)
-                return;
-
             // Get the Model property
             var model = GetModelFromCliModel(viewModel);
             if (model == null)

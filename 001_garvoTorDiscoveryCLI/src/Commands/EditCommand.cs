@@ -143,7 +143,10 @@ namespace garvoTor.Discovery.CLI.Commands
                         }
 
                         // Save the updated discovery configuration
-                        await cliModel.SaveConfigurationAsync();
+                        if (!await cliModel.SaveConfigurationAsync())
+                        {
+                            continue;
+                        }
 
                         _messenger.Send(new LogMessageInformation($"Successfully updated configuration '{cliModel.Name}'"));
                     }

@@ -6,14 +6,14 @@ namespace garvoTor.Discovery.Core.Services;
 public interface IAuthenticationCacheService
 {
     /// <summary>
-    /// Caches a JWT token in memory until explicit logout
+    /// Caches a JWT token in memory until it expires
     /// </summary>
     /// <param name="token">The JWT token to cache</param>
-    /// <param name="expiresInSeconds">Token expiry in seconds (stored but tokens valid until logout)</param>
+    /// <param name="expiresInSeconds">Token lifetime in seconds; the token is kept 60 seconds less</param>
     void CacheToken(string token, int expiresInSeconds);
 
     /// <summary>
-    /// Gets the cached token if available (no expiry checking)
+    /// Gets the cached token if available and not expired
     /// </summary>
     /// <returns>The cached token or null if not cached</returns>
     string? GetCachedToken();
@@ -24,7 +24,7 @@ public interface IAuthenticationCacheService
     void ClearCache();
 
     /// <summary>
-    /// Gets whether there is a valid cached token (simple null check)
+    /// Gets whether there is a cached token that has not expired
     /// </summary>
     bool HasValidToken { get; }
 }

@@ -54,7 +54,7 @@ public class UnityCatalogTests
 
         Assert.Contains("Schema not exists!", unknownSchema);
         Assert.Contains("401 (Unauthorized)", wrongToken);
-        Assert.Contains("No source system data available", wrongToken);
+        Assert.Contains("Error processing discovery configuration uc", wrongToken);
         Assert.Empty(Directory.GetFiles(cli.Discoveries));
     }
 

@@ -79,6 +79,8 @@ public class DatabaseDiscoveryTests
         Assert.DoesNotContain("pg_", yaml);
     }
 
+    // The sensitive-properties help is not asserted: BaseCliModel swallows the load error before
+    // DiscoveryHandler sees it, and without -sp ApplySensitiveProperties returns before listing.
     [Fact]
     public void WrongOrMissingPasswordEndsInTheErrorMessage()
     {

@@ -79,10 +79,8 @@ public class DatabaseDiscoveryTests
         Assert.DoesNotContain("pg_", yaml);
     }
 
-    // The sensitive-properties help is not asserted: BaseCliModel swallows the load error before
-    // DiscoveryHandler sees it, and without -sp ApplySensitiveProperties returns before listing.
     [Fact]
-    public void WrongOrMissingPasswordEndsInTheErrorMessage()
+    public void WrongOrMissingPasswordEndsInTheErrorAndTheSensitivePropertiesHelp()
     {
         using var cli = new CliRunner();
         Assert.Equal(0, cli.Run(["create", .. MySql]).ExitCode);
@@ -90,11 +88,12 @@ public class DatabaseDiscoveryTests
         var (code, output) = cli.Run("discover", "shop", "-sp", "Password=wrong");
         Assert.Equal(0, code);
         Assert.Contains("Access denied for user 'garvotor'", output);
-        Assert.Contains("No source system data available", output);
+        Assert.Contains("required but not stored in the configuration. They need to be provided by the user in the discover command:\n  - Password", output.ReplaceLineEndings("\n"));
         Assert.DoesNotContain("Unhandled exception", output);
 
         (code, output) = cli.Run("discover", "shop");
         Assert.Equal(0, code);
+        Assert.Contains("Missing 1 required and sensitive information properties for discovery configuration shop", output);
         Assert.Contains("(using password: NO)", output);
         Assert.False(Directory.Exists(cli.Discoveries) && Directory.GetFiles(cli.Discoveries).Length > 0);
     }

@@ -30,6 +30,9 @@ public class SettingsManager
 
     private const string EndpointSettingsResourceName = "garvoTor.Discovery.Config.EndpointSettings.json";
 
+    // The per-user folders are named even before they exist (as on a fresh Linux account);
+    // PrerequisitesHelper creates them.
+
     public SettingsManager()
     {
         _appSettingsConfiguration = LoadEmbeddedSettingsConfiguration(AppSettingsResourceName);
@@ -142,7 +145,7 @@ public class SettingsManager
             // Requires app settings to be loaded; the "!" means a null configuration throws
             // NullReferenceException here rather than falling back to the default.
             var logFilePath = _appSettingsConfiguration!["LogFilePath"];
-            var defaultLogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), GarvoTor, DiscoveryApp, "Logs", "log.txt");
+            var defaultLogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), GarvoTor, DiscoveryApp, "Logs", "log.txt");
 
             // The literal "default", an empty value and a missing key all select the per-user
             // path, e.g. LocalApplicationData/garvoTor/DiscoveryApp/Logs/log.txt.
@@ -157,7 +160,7 @@ public class SettingsManager
         get 
         {
             var discoveryAppDirectory = _appSettingsConfiguration!["DiscoveryAppDirectory"];
-            var defaultDiscoveryAppDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), GarvoTor, DiscoveryApp);
+            var defaultDiscoveryAppDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), GarvoTor, DiscoveryApp);
 
             return (discoveryAppDirectory == Default || string.IsNullOrEmpty(discoveryAppDirectory))
                 ? defaultDiscoveryAppDirectory
@@ -171,7 +174,7 @@ public class SettingsManager
         {
             var discoveryUserSettingsDirectory = _appSettingsConfiguration!["DiscoveryUserSettingsDirectory"];
             var defaultDiscoveryUserSettingsDirectory = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                 GarvoTor,
                 DiscoveryApp,
                 "UserSettings");
@@ -262,7 +265,7 @@ public class SettingsManager
             // default folder.
             var dataStorageDirectory = _userSettingsConfiguration?["DataStorageDirectory"];
             var defaultDataStorageDirectory = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                 GarvoTor,
                 DiscoveryApp,
                 "DataStorage");
@@ -279,7 +282,7 @@ public class SettingsManager
         {
             var discoveryFileStorageDirectory = _userSettingsConfiguration?["DiscoveryFileStorageDirectory"];
             var defaultDiscoveryFileStorageDirectory = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                 GarvoTor,
                 DiscoveryApp,
                 "Discoveries");

@@ -6,8 +6,8 @@ namespace garvoTor.Discovery.Tests;
 
 /// <summary>
 /// One local folder (CSV entities with partition folders; a lake of a hive-partitioned Parquet
-/// entity and two Delta tables), served as an S3 bucket by moto_server and as a Data Lake file
-/// system by stubs/adls_stub.py.
+/// entity, a flat Parquet entity and two Delta tables), served as an S3 bucket by moto_server and
+/// as a Data Lake file system by stubs/adls_stub.py.
 /// </summary>
 public sealed class CloudFixture : IAsyncLifetime
 {
@@ -23,6 +23,7 @@ public sealed class CloudFixture : IAsyncLifetime
         TestData.Write(Path.Combine(Root, "csv", "orders", "year=2024", "month=05", "x.csv"), "oid,\"total amount\"\n1,2\n");
         TestData.Write(Path.Combine(Root, "csv", "customers", "c.csv"), "cid,name\n");
         await TestData.Parquet(Path.Combine(Root, "lake", "events", "region=eu", "day=1", "a.parquet"));
+        await TestData.Parquet(Path.Combine(Root, "lake", "flat", "f.parquet"));
         await TestData.Delta(Path.Combine(Root, "lake", "plain"), withCheckpoint: false);
         await TestData.Delta(Path.Combine(Root, "lake", "checkpointed"), withCheckpoint: true);
 
@@ -164,7 +165,7 @@ public class CloudDiscoveryTests(CloudFixture cloud) : IClassFixture<CloudFixtur
 
         var missingKey = Discover(cli, "CSV AWS", Aws([CsvType, "Path=csv", .. CsvFormat]));
         Assert.Contains("NO FILE", missingKey);
-        Assert.Contains("fail:", missingKey);
+        Assert.Contains("Forbidden", missingKey);
     }
 
     [Fact]
@@ -180,6 +181,6 @@ public class CloudDiscoveryTests(CloudFixture cloud) : IClassFixture<CloudFixtur
         var missingKey = Discover(cli, "CSV Azure",
             [CsvType, "Path=csv", .. CsvFormat, $"AzureStorageAccountName={CloudFixture.Account}", $"AzureContainerUrl={AzureUrl()}"]);
         Assert.Contains("NO FILE", missingKey);
-        Assert.Contains("fail:", missingKey);
+        Assert.Contains("Value cannot be null", missingKey);
     }
 }

@@ -52,7 +52,8 @@ internal class AwsS3FileStorage : BaseFileStorage
 
             var response = await _s3Client.ListObjectsV2Async(request, cancellationToken);
 
-            result.AddRange(response.CommonPrefixes.Select(p => new IOEntry(p)));
+            // SDK 4 leaves a response list null when it is empty.
+            result.AddRange((response.CommonPrefixes ?? []).Select(p => new IOEntry(p)));
             
             // IsTruncated is nullable, and only an explicit true fetches the next page.
             continuationToken = response.IsTruncated == true ? response.NextContinuationToken : null;
@@ -86,7 +87,7 @@ internal class AwsS3FileStorage : BaseFileStorage
 
             // The mask is matched against the whole key, not just the file name, so "*.csv"
             // matches "a/b/x.csv".
-            result.AddRange(response.S3Objects.Where(o => FileSystemName.MatchesSimpleExpression(fileNameMask, o.Key)).Select(o => new IOEntry(o.Key)
+            result.AddRange((response.S3Objects ?? []).Where(o => FileSystemName.MatchesSimpleExpression(fileNameMask, o.Key)).Select(o => new IOEntry(o.Key)
             {
                 Size = o.Size,
                 LastModificationTime = o.LastModified

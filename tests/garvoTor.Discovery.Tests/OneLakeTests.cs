@@ -1,0 +1,64 @@
+using Azure.Core;
+using Azure.Identity;
+using garvoTor.Discovery.Core.DiscoveryServices;
+using garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler;
+using garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels;
+using Microsoft.IdentityModel.Tokens;
+
+namespace garvoTor.Discovery.Tests;
+
+/// <summary>
+/// Parquet OneLake: the credential chosen for the authentication type reaches the file storage
+/// seam together with the workspace; the OneLake host itself is replaced by a local folder.
+/// </summary>
+public class OneLakeTests
+{
+    private sealed class LocalOneLakeService(string folder) : ParquetOneLakeService(null!, null!, null!)
+    {
+        public TokenCredential? Credential { get; private set; }
+        public string? Workspace { get; private set; }
+
+        protected override IFileStorage CreateFileStorage(TokenCredential credential, string workspace)
+        {
+            (Credential, Workspace) = (credential, workspace);
+            return Files.Of.LocalDisk(folder);
+        }
+    }
+
+    private static ParquetOneLakeModel Model(string authenticationType, string filePath) =>
+        new(Guid.NewGuid(), "lakehouse", "workspace-1", authenticationType, Guid.NewGuid().ToString(),
+            Guid.NewGuid().ToString(), "secret", "Single File (Parquet only)", filePath, null);
+
+    [Theory]
+    [InlineData("Service Principal", typeof(ClientSecretCredential))]
+    [InlineData("Default Azure Credential", typeof(DefaultAzureCredential))]
+    public async Task AuthenticationTypeChoosesTheCredentialForTheWorkspace(string authenticationType, Type credentialType)
+    {
+        var folder = Directory.CreateTempSubdirectory("garvotor-onelake-").FullName;
+        try
+        {
+            var file = await TestData.Parquet(Path.Combine(folder, "sales.parquet"));
+            var service = new LocalOneLakeService(folder);
+
+            var system = await service.LoadSourceSystemDataAsync(Model(authenticationType, file));
+
+            Assert.IsType(credentialType, service.Credential);
+            Assert.Equal("workspace-1", service.Workspace);
+            Assert.Equal("sales", Assert.Single(system.SourceObjectModels).Name);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public async Task AnyOtherAuthenticationTypeIsRefusedBeforeStorageIsMade()
+    {
+        var service = new LocalOneLakeService(Path.GetTempPath());
+
+        await Assert.ThrowsAsync<SecurityTokenException>(() => service.LoadSourceSystemDataAsync(Model("Account Key", "x.parquet")));
+
+        Assert.Null(service.Credential);
+    }
+}

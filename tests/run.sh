@@ -4,6 +4,8 @@
 # server and the stand-ins in stubs/ on their own.
 set -euo pipefail
 cd "$(dirname "$0")/.."
+# moto_server comes with the image's Python (pyenv); make sure its shims are on PATH.
+if [ -d "$HOME/.pyenv/shims" ]; then export PATH="$HOME/.pyenv/shims:$PATH"; fi
 bash tests/setup-databases.sh
 log=$(mktemp)
 set +e

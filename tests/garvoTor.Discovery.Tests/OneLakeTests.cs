@@ -3,7 +3,6 @@ using Azure.Identity;
 using garvoTor.Discovery.Core.DiscoveryServices;
 using garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler;
 using garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels;
-using Microsoft.IdentityModel.Tokens;
 
 namespace garvoTor.Discovery.Tests;
 
@@ -53,12 +52,15 @@ public class OneLakeTests
     }
 
     [Fact]
-    public async Task AnyOtherAuthenticationTypeIsRefusedBeforeStorageIsMade()
+    public void CreateAndDiscoverFindsTheNewConfigurationAndRefusesAnyOtherAuthenticationType()
     {
-        var service = new LocalOneLakeService(Path.GetTempPath());
+        using var cli = new CliRunner();
 
-        await Assert.ThrowsAsync<SecurityTokenException>(() => service.LoadSourceSystemDataAsync(Model("Account Key", "x.parquet")));
+        var (_, output) = cli.Run("create-and-discover", "Parquet OneLake", "-n", "lake", "-p", "Workspace=workspace-1", "AuthenticationType=Account Key",
+            "FilePathType=Single File (Parquet only)", "FilePath=Files/sales.parquet", "-sp", "ServicePrincipalClientSecret=s");
 
-        Assert.Null(service.Credential);
+        Assert.Contains("Found discovery configuration 'lake' (ParquetOneLake)", output);
+        Assert.Contains("Invalid authentication type for OneLake source.", output);
+        Assert.False(Directory.Exists(cli.Discoveries) && Directory.GetFiles(cli.Discoveries).Length > 0);
     }
 }

@@ -271,6 +271,7 @@ public class MainCliModel : IMainCliModel
         RegisterCsvAwsMessageHandler();
         RegisterJsonDirectoryMessageHandler();
         RegisterUnityCatalogMessageHandler();
+        RegisterParquetOneLakeMessageHandler();
     }
 
     private void RegisterUnityCatalogMessageHandler()
@@ -656,6 +657,35 @@ public class MainCliModel : IMainCliModel
                 }
 
                 CsvDirectoryCliModels.Remove(csvDirectoryCliModel);
+            }
+
+            _logger.LogInformation("{Value}", message.Message);
+        });
+    }
+
+    private void RegisterParquetOneLakeMessageHandler()
+    {
+        _messenger.Register<ModelMessage<ParquetOneLakeModel>>(this, async (_, message) =>
+        {
+            if (message.Event == ModelEvent.Added)
+            {
+                ParquetOneLakeCliModels.Add(_parquetOneLakeCliModelFactory.Create(message.Model));
+            }
+
+            if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
+            {
+                await RefreshCollectionAsync(_parquetOneLakeService, ParquetOneLakeCliModels, _parquetOneLakeCliModelFactory);
+            }
+
+            if (message.Event == ModelEvent.Deleted)
+            {
+                var parquetOneLakeCliModel = ParquetOneLakeCliModels.FirstOrDefault(x => x.Id == message.Model.Id);
+                if (parquetOneLakeCliModel is null)
+                {
+                    return;
+                }
+
+                ParquetOneLakeCliModels.Remove(parquetOneLakeCliModel);
             }
 
             _logger.LogInformation("{Value}", message.Message);

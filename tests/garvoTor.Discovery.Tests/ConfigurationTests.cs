@@ -40,6 +40,7 @@ public class ConfigurationTests
         Assert.Contains("Unknown property 'Bogus'", unknownProperty);
         Assert.Single(Directory.GetFiles(Path.Combine(cli.DataStorage, "CsvDirectories")));
         Assert.Contains("Discovery configuration type Excel could not be found", unknownType);
+        Assert.Contains("Type 'create --list' to see all available configuration types", unknownType);
         Assert.Contains("discovery type is required", noType);
     }
 
@@ -99,6 +100,7 @@ public class ConfigurationTests
         Assert.Matches(@"\| Password\s+\| String\s+\| No\s+\| Yes\s+\|", output);
         Assert.Matches(@"\| Server\s+\| String\s+\| Yes\s+\| No\s+\|", output);
         Assert.Contains("- SQL Server Authentication", output);
+        Assert.Contains("- Folder for a Single Entity (Delta or Parquet)", cli.Run("inspect", "--type", "Parquet Azure").Output);
     }
 
     [Fact]
@@ -141,10 +143,13 @@ public class ConfigurationTests
         cli.Run(["create", "CSV Local", "-n", "kept", "-p", .. SalesProperties]);
 
         cli.Run("delete", "shared");
+        var (_, discover) = cli.Run("discover", "shared");
 
         Assert.False(File.Exists(Stored(cli, "CsvDirectories", "shared")));
         Assert.False(File.Exists(Stored(cli, "JsonDirectories", "shared")));
         Assert.True(File.Exists(Stored(cli, "CsvDirectories", "kept")));
+        Assert.Contains("Discovery configuration shared could not be found", discover);
+        Assert.Contains("Type 'discover --list' to see all available configurations", discover);
     }
 
     [Fact]

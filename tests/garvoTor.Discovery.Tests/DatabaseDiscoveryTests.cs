@@ -89,12 +89,14 @@ public class DatabaseDiscoveryTests
         Assert.Equal(0, code);
         Assert.Contains("Access denied for user 'garvotor'", output);
         Assert.Contains("required but not stored in the configuration. They need to be provided by the user in the discover command:\n  - Password", output.ReplaceLineEndings("\n"));
+        Assert.Contains("using the --sensitive-properties (-sp) option:\n  Example:\n  --sensitive-properties Password=value", output.ReplaceLineEndings("\n"));
         Assert.DoesNotContain("Unhandled exception", output);
 
         (code, output) = cli.Run("discover", "shop");
         Assert.Equal(0, code);
         Assert.Contains("Missing 1 required and sensitive information properties for discovery configuration shop", output);
         Assert.Contains("(using password: NO)", output);
+        Assert.Contains("Example: --sensitive-properties Password=value", output);
         Assert.False(Directory.Exists(cli.Discoveries) && Directory.GetFiles(cli.Discoveries).Length > 0);
     }
 

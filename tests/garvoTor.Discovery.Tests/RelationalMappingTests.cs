@@ -106,17 +106,23 @@ public class RelationalMappingTests
         AssertField(Assert.Single(system.SourceObjectModels[1].SourceFieldModels), "EMPLOYEE_ID", "number", "", "38", "0", false, true);
     }
 
+    /// <summary>Each reader holds the only pooled session, so the key reader may only be asked for once the table reader is closed.</summary>
     private class SnowflakeRows(DataTable columns, DataTable keys) : SnowflakeService(null!, null!, null!, new SnowflakeConnectionStringBuilder())
     {
-        protected override Task<DbDataReader> ExecuteTableReaderAsync(string connectionString, SnowflakeModel model) =>
-            Task.FromResult<DbDataReader>(columns.CreateDataReader());
+        private DataTableReader? _tableReader;
 
-        protected override Task<DbDataReader> ExecutePrimaryKeyReaderAsync(string connectionString, SnowflakeModel model) =>
-            Task.FromResult<DbDataReader>(keys.CreateDataReader());
+        protected override Task<DbDataReader> ExecuteTableReaderAsync(string connectionString, SnowflakeModel model) =>
+            Task.FromResult<DbDataReader>(_tableReader = columns.CreateDataReader());
+
+        protected override Task<DbDataReader> ExecutePrimaryKeyReaderAsync(string connectionString, SnowflakeModel model)
+        {
+            Assert.True(_tableReader!.IsClosed, "the primary-key reader was requested while the table reader still held its session");
+            return Task.FromResult<DbDataReader>(keys.CreateDataReader());
+        }
     }
 
     [Fact]
-    public async Task SnowflakeMapsTypesAndMarksPrimaryKeys()
+    public async Task SnowflakeMapsTypesAndMarksPrimaryKeysAfterClosingTheTableReader()
     {
         var columns = Table("COLUMN_NAME,IS_NULLABLE,DATA_TYPE,CHARACTER_MAXIMUM_LENGTH,NUMERIC_PRECISION,NUMERIC_PRECISION_RADIX,NUMERIC_SCALE,IS_IDENTITY,DATETIME_PRECISION,TABLE_SCHEMA,TABLE_NAME",
             ["ID", "NO", "NUMBER", null, 38, 10, 0, "NO", null, "PUBLIC", "ORDERS"],

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using garvoTor.Discovery.CLI.Attributes;
 using garvoTor.Discovery.Config;
 using garvoTor.Discovery.Core.DiscoveryServices;
 using garvoTor.Discovery.Core.Handlers.DataFormatHandler;
@@ -27,10 +28,9 @@ public class DeltaParquetFolderAzureCliModel : BaseCliModel<DeltaParquetFolderAz
     }
 
     /// <summary>
-    /// Unlike the other path-type lists this one has no LookupReference attribute, so whatever
-    /// gathers choice lists by that attribute does not find it. Values still come from the handler
-    /// constants.
+    /// Values come from the handler constants.
     /// </summary>
+    [LookupReference]
     public static IList<string> PathTypes => new List<string>
     {
         ParquetDeltaHandler.MultipleFoldersPathType,

@@ -137,7 +137,7 @@ public class CreateCommand : Command
             var discoveryConfigurationWithCliModel = _mainCliModel.NewDiscoveryConfigurationTypes.FirstOrDefault(x => x.Key.Equals(discoveryType, StringComparison.OrdinalIgnoreCase)).Value;
             if (discoveryConfigurationWithCliModel == null)
             {
-                _messenger.Send(new LogMessageError($"Discovery configuration type {discoveryType} could not be found.\r\n       Type 'list' to see all available configuration types."));
+                _messenger.Send(new LogMessageError($"Discovery configuration type {discoveryType} could not be found.\r\n       Type 'create --list' to see all available configuration types."));
                 return;
             }
 

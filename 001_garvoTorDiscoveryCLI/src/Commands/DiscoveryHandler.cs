@@ -62,7 +62,7 @@ namespace garvoTor.Discovery.CLI.Commands
                 if (foundDiscoveryConfigurations.Count == 0)
                 {
                     _messenger.Send(new LogMessageError(
-                        $"Discovery configuration {discoveryName} could not be found.\r\n       Type 'list' to see all available configurations."));
+                        $"Discovery configuration {discoveryName} could not be found.\r\n       Type 'discover --list' to see all available configurations."));
                     return;
                 }
 
@@ -223,8 +223,8 @@ namespace garvoTor.Discovery.CLI.Commands
                     Console.WriteLine($"  - {prop.Name}");
                 }
                 Console.WriteLine();
-                Console.WriteLine("You can provide them using the --property (-p) option:");
-                Console.WriteLine($"  Example: --property {missingProps[0].Name}=value");
+                Console.WriteLine("You can provide them using the --sensitive-properties (-sp) option:");
+                Console.WriteLine($"  Example: --sensitive-properties {missingProps[0].Name}=value");
                 Console.WriteLine();
                 return;
             }
@@ -341,11 +341,11 @@ namespace garvoTor.Discovery.CLI.Commands
                 Console.WriteLine($"  - {prop.Name}");
             }
             Console.WriteLine();
-            Console.WriteLine("You can provide them using the --property (-p) option:");
+            Console.WriteLine("You can provide them using the --sensitive-properties (-sp) option:");
             Console.WriteLine("  Example:");
-            // Builds one line showing all the flags together, e.g. "--property Password=value
-            // --property ApiKey=value".
-            var example = sensitiveProps.Select(p => $"--property {p.Name}=value").ToList();
+            // Builds one line showing all the flags together, e.g. "--sensitive-properties Password=value
+            // --sensitive-properties ApiKey=value".
+            var example = sensitiveProps.Select(p => $"--sensitive-properties {p.Name}=value").ToList();
             Console.WriteLine($"  {string.Join(" ", example)}");
             Console.WriteLine();
         }

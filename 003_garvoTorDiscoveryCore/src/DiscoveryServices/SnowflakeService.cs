@@ -73,23 +73,24 @@ public class SnowflakeService : BaseService<SnowflakeModel>
                 }
 
                 siemodel.SourceObjectModels.Add(sourceObject);
+            }
 
-                // Key columns are found by table name alone, and only the first table with that
-                // name gets the flag; keys of tables or columns not loaded are ignored.
-                await using (var readerPkColumns = await ExecutePrimaryKeyReaderAsync(connectionString, model))
+            // Key columns are read once the table reader has given back its pooled session; they
+            // are found by table name alone, and only the first table with that name gets the
+            // flag; keys of tables or columns not loaded are ignored.
+            await using (var readerPkColumns = await ExecutePrimaryKeyReaderAsync(connectionString, model))
+            {
+                while (await readerPkColumns.ReadAsync())
                 {
-                    while (await readerPkColumns.ReadAsync())
+                    var tableName = (string)readerPkColumns["table_name"];
+                    var table = siemodel.SourceObjectModels.Find(som => som.Name == tableName);
+                    if (table != null)
                     {
-                        tableName = (string)readerPkColumns["table_name"];
-                        var table = siemodel.SourceObjectModels.Find(som => som.Name == tableName);
-                        if (table != null)
+                        string columnName = (string)readerPkColumns["column_name"];
+                        var field = table.SourceFieldModels.Find(sfm => sfm.Name == columnName);
+                        if (field != null)
                         {
-                            string columnName = (string)readerPkColumns["column_name"];
-                            var field = table.SourceFieldModels.Find(sfm => sfm.Name == columnName);
-                            if (field != null)
-                            {
-                                field.IsPrimaryKey = true;
-                            }
+                            field.IsPrimaryKey = true;
                         }
                     }
                 }

@@ -79,6 +79,8 @@ def make_handler(args, store, tokens):
     audience = args.audience or f"http://127.0.0.1:{args.port}/api"
 
     class Handler(BaseHTTPRequestHandler):
+        protocol_version = "HTTP/1.1"
+
         def reply(self, status, body=None):
             data = json.dumps(body).encode() if body is not None else b""
             self.send_response(status)

@@ -88,8 +88,12 @@ public class DatabaseDiscoveryTests
         var (code, output) = cli.Run("discover", "shop", "-sp", "Password=wrong");
         Assert.Equal(0, code);
         Assert.Contains("Access denied for user 'garvotor'", output);
-        Assert.Contains("required but not stored in the configuration. They need to be provided by the user in the discover command:\n  - Password", output.ReplaceLineEndings("\n"));
-        Assert.Contains("using the --sensitive-properties (-sp) option:\n  Example:\n  --sensitive-properties Password=value", output.ReplaceLineEndings("\n"));
+        var lines = output.ReplaceLineEndings("\n").Split('\n');
+        Assert.Contains("The following sensitive properties are required but not stored in the configuration. They need to be provided by the user in the discover command:", lines);
+        Assert.Contains("  - Password", lines);
+        Assert.Contains("You can provide them using the --sensitive-properties (-sp) option:", lines);
+        Assert.Contains("  Example:", lines);
+        Assert.Contains("  --sensitive-properties Password=value", lines);
         Assert.DoesNotContain("Unhandled exception", output);
 
         (code, output) = cli.Run("discover", "shop");

@@ -83,5 +83,12 @@ CREATE TABLE IF NOT EXISTS sales.customers (
     region varchar(40)
 );
 COMMENT ON TABLE sales.customers IS 'Customers of the sales team';
+-- Same default key name (order_lines_pkey) as public.order_lines, over fewer columns; and a table
+-- without columns.
+CREATE TABLE IF NOT EXISTS sales.order_lines (
+    order_id integer NOT NULL PRIMARY KEY,
+    line_no smallint
+);
+CREATE TABLE IF NOT EXISTS sales.archive ();
 SQL
 echo "MariaDB and PostgreSQL are ready on 127.0.0.1:3306 and :5432 (user garvotor, database shop)."

@@ -8,8 +8,8 @@ public class DiscoveryValidator : AbstractValidator<Discovery>
     {
         RuleFor(x => x.Id).NotEmpty();
         // There is no NotEmpty, so a null AppVersion passes. The version pattern is the same as
-        // for configuration references, including the unescaped second dot.
-        RuleFor(x => x.AppVersion).Matches(@"^\d+\.\d+.\d+(-([a-z0-9\.]+))?$");
+        // for configuration references.
+        RuleFor(x => x.AppVersion).Matches(@"^\d+\.\d+\.\d+(-([a-z0-9\.]+))?$");
         RuleFor(x => x.Name).NotEmpty().MaximumLength(255);
         RuleFor(x => x.Description).MaximumLength(4000);
         RuleFor(x => x.Timestamp).NotEmpty();

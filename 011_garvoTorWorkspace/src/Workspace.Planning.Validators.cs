@@ -22,10 +22,9 @@ public class ConfigurationReferenceValidator : AbstractValidator<ConfigurationRe
         // three characters long, the literal Implementation or implementation, then a name that
         // may also contain hyphens, underscores and dots.
         RuleFor(x => x.Id).NotEmpty().Matches(@"^([a-zA-Z][a-zA-Z0-9]+[a-zA-Z])\.(Implementation|implementation)\.([a-zA-Z][a-zA-Z0-9\-_\.]+[a-zA-Z])$");
-        // The second separator is an unescaped dot, so it matches any character: "1.2x3" passes as
-        // well as "1.2.3". A suffix after a hyphen is allowed in lower case only, as in
-        // "1.2.3-rc.1".
-        RuleFor(x => x.Version).NotEmpty().Matches(@"^\d+\.\d+.\d+(-([a-z0-9\.]+))?$");
+        // Three dot-separated numbers, as in "1.2.3". A suffix after a hyphen is allowed in lower
+        // case only, as in "1.2.3-rc.1".
+        RuleFor(x => x.Version).NotEmpty().Matches(@"^\d+\.\d+\.\d+(-([a-z0-9\.]+))?$");
     }
 }
 

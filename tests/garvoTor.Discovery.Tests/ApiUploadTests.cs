@@ -2,6 +2,7 @@ using garvoTor.Discovery.Common.Extensions;
 using garvoTor.Discovery.Core.Services;
 using garvoTor.Discovery.Messaging;
 using Microsoft.Extensions.DependencyInjection;
+using Polly;
 
 namespace garvoTor.Discovery.Tests;
 
@@ -81,7 +82,8 @@ public class ApiUploadTests
         using var cli = Setup(out _, out var store);
         using var stub = StartStub(store);
         var apiFile = Path.Combine(cli.Home, "api.env");
-        File.WriteAllText(apiFile, "ClientId=cli-1\nClientSecret=s3cret\nSourceSystemName=Sales\nDescription=from file\nVersion=3\n");
+        // Keys match the properties whatever their case.
+        File.WriteAllText(apiFile, "ClientId=cli-1\nClientSecret=s3cret\nSourceSystemName=Sales\ndescription=from file\nversion=3\n");
 
         var (_, output) = cli.Run("discover", "sales", "-apif", apiFile);
 
@@ -137,15 +139,73 @@ public class ApiUploadTests
         Assert.StartsWith("Failed to upload file. Status code: Unauthorized", errors.Last());
     }
 
+    [Fact]
+    public async Task A401RetryCarriesTheTokenSignedInMeanwhile()
+    {
+        using var temp = new CliRunner();
+        using var stub = StartStub(Path.Combine(temp.Home, "store"));
+        var cache = new SignInOnClear();
+        var (client, _, _, sends) = InProcessClient(cache);
+        cache.Fresh = (await client.AuthenticateAsync("cli-1", "s3cret")).AccessToken;
+        cache.CacheToken("not-issued", 3600);
+
+        Assert.True(await client.UploadDiscoveryFileAsync("not-issued", "Sales", "", "x", "name: y\n"));
+        Assert.Equal(2, sends.Count);
+    }
+
+    [Fact]
+    public async Task TheTokenInTheRequestsResilienceContextWinsOverTheCache()
+    {
+        var cache = new AuthenticationCacheService();
+        cache.CacheToken("cached", 3600);
+        var last = new LastToken();
+        using var invoker = new HttpMessageInvoker(new AuthenticationDelegatingHandler(cache) { InnerHandler = last });
+        var context = ResilienceContextPool.Shared.Get();
+        context.Properties.Set(new ResiliencePropertyKey<string>("AuthToken"), "per-request");
+        using var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/");
+        request.SetResilienceContext(context);
+
+        await invoker.SendAsync(request, CancellationToken.None);
+
+        Assert.Equal("per-request", last.Token);
+    }
+
     /// <summary>The start's real client registrations, with an inner handler counting each send.</summary>
-    private static (IGarvotorApiClient, IAuthenticationCacheService, List<string>, SendCounter) InProcessClient()
+    private static (IGarvotorApiClient, IAuthenticationCacheService, List<string>, SendCounter) InProcessClient(IAuthenticationCacheService? cache = null)
     {
         var messenger = new ErrorList();
         var sends = new SendCounter();
         var services = new ServiceCollection().AddDiscoveryCore().AddGarvotorHttpClients().AddSingleton<IMessenger>(messenger);
+        if (cache != null) services.AddSingleton(cache);
         services.AddHttpClient("GarvotorApi").AddHttpMessageHandler(() => new CountingHandler(sends));
         var provider = services.BuildServiceProvider();
         return (provider.GetRequiredService<IGarvotorApiClient>(), provider.GetRequiredService<IAuthenticationCacheService>(), messenger.Errors, sends);
+    }
+
+    /// <summary>A cache whose clearing is followed at once by a new sign-in, as by another upload.</summary>
+    private sealed class SignInOnClear : IAuthenticationCacheService
+    {
+        public string? Fresh;
+        private string? _token;
+
+        public void CacheToken(string token, int expiresInSeconds) => _token = token;
+
+        public string? GetCachedToken() => _token;
+
+        public void ClearCache() => _token = Fresh;
+
+        public bool HasValidToken => _token != null;
+    }
+
+    private sealed class LastToken : HttpMessageHandler
+    {
+        public string? Token;
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Token = request.Headers.Authorization?.Parameter;
+            return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK));
+        }
     }
 
     private sealed class SendCounter

@@ -112,7 +112,11 @@ public class DatabaseDiscoveryTests
 
         Assert.True(code == 0, output);
         Assert.Contains("Successfully deleted discovery configuration once", output);
-        Assert.Contains(Term("code", true, "bpchar", "length=8", false), cli.SingleDiscovery().ReplaceLineEndings("\n"));
+        var yaml = cli.SingleDiscovery().ReplaceLineEndings("\n");
+        Assert.Contains(Term("code", true, "bpchar", "length=8", false), yaml);
+        // sales.order_lines has the same key name as public.order_lines, whose key also covers line_no.
+        Assert.Contains(Term("order_id", true, "int4", "precision=32 scale=0", false) + Term("line_no", false, "int2", "precision=16 scale=0", true), yaml);
+        Assert.Contains("do not contain any attributes:archive.", output);
         Assert.DoesNotContain(Directory.GetFiles(cli.DataStorage, "*.json", SearchOption.AllDirectories), f => f.Contains("PostgreSql"));
     }
 }

@@ -1,3 +1,5 @@
+using garvoTor.Discovery.Core.Handlers.DataFormatHandler;
+
 namespace garvoTor.Discovery.Tests;
 
 /// <summary>
@@ -78,6 +80,18 @@ public class LocalDiscoveryTests
     }
 
     [Fact]
+    public async Task ParquetNetHandlerReportsATimestampColumnAsTimestamp()
+    {
+        using var cli = new CliRunner();
+        await using var stream = File.OpenRead(await TestData.Parquet(Path.Combine(cli.Home, "sales.parquet")));
+
+        var created = Assert.Single(ParquetNetHandler.ReadParquetStream(stream), field => field.Name == "created");
+
+        Assert.Equal("timestamp", created.SourceDataType.Name);
+        Assert.Contains(created.SourceDataType.Attributes, attribute => attribute.Key == "IsAdjustedToUTC");
+    }
+
+    [Fact]
     public async Task ParquetHivePartitionedEntityAddsPartitionColumns()
     {
         using var cli = new CliRunner();
@@ -97,6 +111,9 @@ public class LocalDiscoveryTests
         var lake = cli.NewFolder("lake");
         await TestData.Delta(Path.Combine(lake, "plain"), withCheckpoint: false);
         await TestData.Delta(Path.Combine(lake, "checkpointed"), withCheckpoint: true);
+        // A later commit of "plain" drops price and adds a struct column.
+        TestData.Write(Path.Combine(lake, "plain", "_delta_log", "00000000000000000001.json"), TestData.MetaDataLine(
+            """{"type":"struct","fields":[{"name":"id","type":"long","nullable":false,"metadata":{}},{"name":"address","type":{"type":"struct","fields":[{"name":"city","type":"string","nullable":true,"metadata":{}}]},"nullable":true,"metadata":{}},{"name":"year","type":"string","nullable":true,"metadata":{}}]}""") + "\n");
 
         var yaml = Discover(cli, "Parquet Local", "lake", "FilePathType=Directory With Multiple Entities (Delta or Parquet)", $"FilePath={lake}");
 
@@ -112,6 +129,10 @@ public class LocalDiscoveryTests
         Assert.DoesNotContain("old_price", checkpointed);
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(checkpointed, "- name: id\n"));
         Assert.Matches(@"- name: plain(.|\n)*- name: year(.|\n)*?PartitionOrder", yaml);
+        var plain = yaml[yaml.IndexOf("- name: plain")..];
+        plain = plain[..(plain.IndexOf("\n- name:") is var plainEnd and > 0 ? plainEnd : plain.Length)];
+        Assert.Matches(@"- name: address\s+isBusinessKey: false\s+sourceDataType:\s+name: struct", plain);
+        Assert.DoesNotContain("- name: price", plain);
     }
 
     [Fact]
@@ -134,6 +155,21 @@ public class LocalDiscoveryTests
         Assert.Matches(@"- name: customer_name\s+isBusinessKey: false\s+sourceDataType:\s+name: string\s+isNullable: false", yaml);
         Assert.Matches(@"- name: customer_email\s+isBusinessKey: false\s+sourceDataType:\s+name: string\s+isNullable: true", yaml);
         Assert.Contains("- name: tags", yaml);
+    }
+
+    [Fact]
+    public void TwoConfigurationsOfOneNameWriteTwoDefaultFiles()
+    {
+        using var cli = new CliRunner();
+        var csv = TestData.Write(Path.Combine(cli.Home, "twin.csv"), "id\n");
+        var schemas = cli.NewFolder("schemas");
+        TestData.Write(Path.Combine(schemas, "twin.json"), """{"type":"object","properties":{"code":{"type":"string"}}}""");
+        cli.Run("create", "CSV Local", "-n", "twin", "-p", "FilePathType=Single CSV File", $"FilePath={csv}", "ColumnDelimiter=,", @"RowDelimiter=\n");
+        cli.Run("create", "JSON Local", "-n", "twin", "-p", $"Directory={schemas}", "NestedJsonDelimiter=_");
+
+        var (_, output) = cli.Run("discover", "twin");
+
+        Assert.True(Directory.GetFiles(cli.Discoveries, "*.yaml").Length == 2, output);
     }
 
     [Fact]

@@ -78,7 +78,7 @@ public static class TestData
         return folder;
     }
 
-    private static string MetaDataLine(string schema) =>
+    public static string MetaDataLine(string schema) =>
         "{\"metaData\":{\"id\":\"t\",\"format\":{\"provider\":\"parquet\"},\"schemaString\":" +
         System.Text.Json.JsonSerializer.Serialize(schema) + ",\"partitionColumns\":[\"year\"]}}";
 }

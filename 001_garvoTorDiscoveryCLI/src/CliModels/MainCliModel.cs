@@ -204,9 +204,10 @@ public class MainCliModel : IMainCliModel
     }
 
     /// <summary>
-    /// Clearing comes before the reload. Because LoadCollectionAsync swallows its own failures, a
-    /// failed reload leaves this collection empty or partly filled rather than restoring the
-    /// earlier contents.
+    /// The reload fills a new list, and the collection is cleared and refilled only after it, with
+    /// no await in between, so two overlapping refreshes cannot both append. Because
+    /// LoadCollectionAsync swallows its own failures, a failed reload leaves this collection empty
+    /// or partly filled rather than restoring the earlier contents.
     /// </summary>
     private async Task RefreshCollectionAsync<TModel, TCliModel>(
         IService<TModel> service,
@@ -219,8 +220,13 @@ public class MainCliModel : IMainCliModel
         {
             // Refreshed and Modified events land here. Without this clear, every refresh would
             // append a second copy of each configuration.
+            var reloaded = new ObservableCollection<TCliModel>();
+            await LoadCollectionAsync(service, reloaded, factory);
             collection.Clear();
-            await LoadCollectionAsync(service, collection, factory);
+            foreach (var cliModel in reloaded)
+            {
+                collection.Add(cliModel);
+            }
         }
         catch (Exception ex)
         {

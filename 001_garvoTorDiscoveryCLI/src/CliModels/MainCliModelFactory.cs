@@ -141,7 +141,7 @@ public class MainCliModelFactory : IMainCliModelFactory
 
         // The argument order must match the MainCliModel constructor exactly; several parameters
         // share a shape, so a swapped pair of same-typed arguments would still compile.
-        _mainViewModel = new MainCliModel(
+        var mainCliModel = new MainCliModel(
             _csvDirectoryService,
             _sqlServerService,
             _deltaParquetFolderService,
@@ -173,12 +173,11 @@ public class MainCliModelFactory : IMainCliModelFactory
             _logger,
             _messenger);
 
-        // The field is assigned before initialization is awaited, so a second caller arriving
-        // during this await sees a non-null instance that may not have finished InitializeAsync.
-        // If InitializeAsync throws, the half-initialized instance stays cached and is returned on
-        // later calls.
-        await _mainViewModel.InitializeAsync();
+        // The field is assigned only after initialization has finished, so no caller is handed a
+        // half-initialized instance; if InitializeAsync throws, the next call starts afresh.
+        await mainCliModel.InitializeAsync();
 
+        _mainViewModel = mainCliModel;
         return _mainViewModel;
     }
 }

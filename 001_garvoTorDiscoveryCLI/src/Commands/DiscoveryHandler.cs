@@ -38,8 +38,9 @@ namespace garvoTor.Discovery.CLI.Commands
             {
                 // With no output path, the file goes to the discovery storage directory and is
                 // named after the configuration plus a local timestamp, e.g.
-                // "Sales_20240105_143000.yaml". The path is built once, so when several
-                // configurations match they all receive the same path.
+                // "Sales_20240105_143000.yaml". When several configurations match, each file gets
+                // its number in the match list appended, e.g. "Sales_20240105_143000_2.yaml".
+                var numberOutputFiles = outputPath == null;
                 if (outputPath == null)
                 {
                     outputPath = Path.Combine(_settingsManager.DiscoveryFileStorageDirectory,
@@ -137,7 +138,9 @@ namespace garvoTor.Discovery.CLI.Commands
                             continue;
                         }
 
-                        await discoveryConfiguration.GenerateDiscoveryWithFileStorageAdapter(outputPath);
+                        await discoveryConfiguration.GenerateDiscoveryWithFileStorageAdapter(numberOutputFiles && foundDiscoveryConfigurations.Count > 1
+                            ? $"{Path.ChangeExtension(outputPath, null)}_{foundDiscoveryConfigurations.IndexOf(discoveryConfiguration) + 1}.yaml"
+                            : outputPath);
                     }
                     catch (Exception ex)
                     {
@@ -275,9 +278,8 @@ namespace garvoTor.Discovery.CLI.Commands
             // Apply all properties dynamically
             foreach (var prop in properties)
             {
-                // The lookup here is case-sensitive, so the ignore-case dictionary does not help.
-                // A key has to match the property name's exact casing.
-                var propertyInfo = model.GetType().GetProperty(prop.Key);
+                // The lookup ignores case, like the dictionary, so "description" reaches Description.
+                var propertyInfo = model.GetType().GetProperty(prop.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (propertyInfo != null)
                 {
                     try

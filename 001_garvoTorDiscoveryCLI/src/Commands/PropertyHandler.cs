@@ -165,7 +165,7 @@ public static class PropertyHandler
     private static Dictionary<string, string> ReadJsonFile(string filePath)
     {
         string jsonContent = File.ReadAllText(filePath);
-        JsonDocument? document = JsonDocument.Parse(jsonContent);
+        using JsonDocument? document = JsonDocument.Parse(jsonContent);
         Dictionary<string, string>? result = new Dictionary<string, string>();
 
         foreach (JsonProperty property in document.RootElement.EnumerateObject())

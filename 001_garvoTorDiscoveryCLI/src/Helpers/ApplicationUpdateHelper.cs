@@ -94,11 +94,11 @@ public class ApplicationUpdateHelper {
                         // Migrate each entity to its own file
                         var entityCount = 0;
                         foreach (var entity in entities) {
-                            // Entries with no Name key, or whose Name renders as empty text, are
+                            // Entries with no Name key, or whose Name is null or renders as empty text, are
                             // dropped without any count or message, yet the legacy file is still
                             // moved to backup below.
                             if (entity.TryGetValue("Name", out var nameObj)) {
-                                var name = nameObj.ToString();
+                                var name = nameObj?.ToString();
                                 if (!string.IsNullOrEmpty(name)) {
                                     // Create a safe filename from the entity name
                                     var safeFileName = SanitizeFileName(name);

@@ -83,25 +83,34 @@ public class MySqlService : BaseService<MySqlModel>
     protected virtual async Task<(string?, DbDataReader)> ExecuteReaderAsync(string connectionString, MySqlModel model)
     {
         var connection = CreateConnection(connectionString);
-        await connection.OpenAsync();
-
-        await using var commandIsMariaDb = connection.CreateCommand();
-        commandIsMariaDb.CommandText = "select version();";
-
-        DbDataReader dataReader;
-        string? version = await commandIsMariaDb.ExecuteScalarAsync() as string;
-        await using (var command = connection.CreateCommand())
+        // A failure before the reader is returned closes the connection here.
+        try
         {
-            // The LEFT JOIN keeps tables that have no columns as one row with null column fields.
-            // ORDER BY is needed for the grouping in LoadSourceSystemDataAsync.
-            command.CommandText = @"SELECT t.TABLE_SCHEMA, t.TABLE_NAME, c.COLUMN_NAME, c.IS_NULLABLE, c.DATA_TYPE, c.CHARACTER_MAXIMUM_LENGTH, c.NUMERIC_PRECISION, c.NUMERIC_SCALE, CASE WHEN c.COLUMN_KEY = 'PRI' THEN 'YES' ELSE 'NO' END IS_PRIMARY_KEY FROM INFORMATION_SCHEMA.TABLES t LEFT OUTER JOIN INFORMATION_SCHEMA.COLUMNS c ON t.TABLE_SCHEMA = c.TABLE_SCHEMA AND t.TABLE_NAME = c.TABLE_NAME WHERE t.TABLE_TYPE = 'BASE TABLE' and t.TABLE_SCHEMA = @p0 ORDER BY t.TABLE_SCHEMA, t.TABLE_NAME, c.ORDINAL_POSITION";
-            command.Parameters.Add(new MySqlParameter("p0", model.Database));
-            // The command is disposed here but the reader outlives it, and disposing the reader
-            // closes the connection.
-            dataReader = await command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
-        }
+            await connection.OpenAsync();
 
-        return (version, dataReader);
+            await using var commandIsMariaDb = connection.CreateCommand();
+            commandIsMariaDb.CommandText = "select version();";
+
+            DbDataReader dataReader;
+            string? version = await commandIsMariaDb.ExecuteScalarAsync() as string;
+            await using (var command = connection.CreateCommand())
+            {
+                // The LEFT JOIN keeps tables that have no columns as one row with null column fields.
+                // ORDER BY is needed for the grouping in LoadSourceSystemDataAsync.
+                command.CommandText = @"SELECT t.TABLE_SCHEMA, t.TABLE_NAME, c.COLUMN_NAME, c.IS_NULLABLE, c.DATA_TYPE, c.CHARACTER_MAXIMUM_LENGTH, c.NUMERIC_PRECISION, c.NUMERIC_SCALE, CASE WHEN c.COLUMN_KEY = 'PRI' THEN 'YES' ELSE 'NO' END IS_PRIMARY_KEY FROM INFORMATION_SCHEMA.TABLES t LEFT OUTER JOIN INFORMATION_SCHEMA.COLUMNS c ON t.TABLE_SCHEMA = c.TABLE_SCHEMA AND t.TABLE_NAME = c.TABLE_NAME WHERE t.TABLE_TYPE = 'BASE TABLE' and t.TABLE_SCHEMA = @p0 ORDER BY t.TABLE_SCHEMA, t.TABLE_NAME, c.ORDINAL_POSITION";
+                command.Parameters.Add(new MySqlParameter("p0", model.Database));
+                // The command is disposed here but the reader outlives it, and disposing the reader
+                // closes the connection.
+                dataReader = await command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+            }
+
+            return (version, dataReader);
+        }
+        catch
+        {
+            await connection.DisposeAsync();
+            throw;
+        }
     }
 
     protected virtual DbConnection CreateConnection(string connectionString)

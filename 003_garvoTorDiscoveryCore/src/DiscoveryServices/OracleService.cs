@@ -96,13 +96,21 @@ public class OracleService : BaseService<OracleModel>
     /// <param name="query"></param>
     protected virtual async Task<DbDataReader> ExecuteReaderAsync(string connectionString, string query)
     {
-        // The connection is not disposed here; CloseConnection ties it to the returned reader, so
-        // disposing the reader closes it.
+        // CloseConnection ties the connection to the returned reader, so disposing the reader
+        // closes it; a failure before the reader is returned closes it here.
         var connection = CreateConnection(connectionString);
-        await connection.OpenAsync();
-        await using var command = connection.CreateCommand();
-        command.CommandText = query;
-        return await command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+        try
+        {
+            await connection.OpenAsync();
+            await using var command = connection.CreateCommand();
+            command.CommandText = query;
+            return await command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+        }
+        catch
+        {
+            await connection.DisposeAsync();
+            throw;
+        }
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
     SELECT t.table_schema, t.table_name, c.column_name, CAST(CASE WHEN c.is_nullable = 'YES' THEN 1 ELSE 0 END as bit) AS is_nullable, c.udt_name, c.character_maximum_length, c.numeric_precision, c.numeric_scale, d.description,
 	    CAST(CASE WHEN(SELECT COUNT(*)
                   FROM information_schema.table_constraints tc 
-                    INNER JOIN information_schema.key_column_usage kcu ON tc.constraint_name = kcu.constraint_name
+                    INNER JOIN information_schema.key_column_usage kcu ON tc.constraint_name = kcu.constraint_name AND tc.constraint_schema = kcu.constraint_schema
                   WHERE tc.constraint_type = 'PRIMARY KEY' AND tc.table_schema = t.table_schema AND tc.table_name = t.table_name AND kcu.column_name = c.column_name) > 0 THEN  1 ELSE 0 END as bit) AS is_primary_key
     FROM tables t
         LEFT OUTER JOIN information_schema.columns c ON t.table_schema = c.table_schema AND t.table_name = c.table_name
@@ -69,7 +69,7 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
     ORDER BY t.table_schema, t.table_name, c.ordinal_position; ";
 
         // A table without columns still yields one row from the left join, with a null column
-        // name.
+        // name; that row makes no field.
         var dataSet = await ExecuteQueryAsync(connectionString, query);
 
         var objects = from r in dataSet.Tables[0].AsEnumerable()
@@ -84,7 +84,7 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
         foreach (var so in siemodel.SourceObjectModels)
         {
             var fields = from r in dataSet.Tables[1].AsEnumerable()
-                where (string)r["table_schema"] == so.Schema && (string)r["table_name"] == so.Name
+                where (string)r["table_schema"] == so.Schema && (string)r["table_name"] == so.Name && r["column_name"] != DBNull.Value
                 select r;
             so.SourceFieldModels.AddRange(fields.Select(r => ProcessSourceFieldModel(r)));
         }

@@ -115,22 +115,31 @@ public class SnowflakeService : BaseService<SnowflakeModel>
     {
         var conn = CreateConnection(connectionString);
 
-        await conn.OpenAsync();
+        // A failure before the reader is returned closes the connection here.
+        try
+        {
+            await conn.OpenAsync();
 
-        await using var cmd = conn.CreateCommand();
+            await using var cmd = conn.CreateCommand();
 
-        // The database is selected first because the information schema query is not qualified
-        // with a database name.
-        cmd.CommandText = $"USE DATABASE {QuoteIdentifier(model.Database)}";
+            // The database is selected first because the information schema query is not qualified
+            // with a database name.
+            cmd.CommandText = $"USE DATABASE {QuoteIdentifier(model.Database)}";
 
-        await cmd.ExecuteNonQueryAsync();
+            await cmd.ExecuteNonQueryAsync();
 
-        cmd.CommandText = @"SELECT c.COLUMN_NAME, c.IS_NULLABLE, c.DATA_TYPE, c.CHARACTER_MAXIMUM_LENGTH, c.NUMERIC_PRECISION, c.NUMERIC_PRECISION_RADIX, c.NUMERIC_SCALE, c.IS_IDENTITY, c.DATETIME_PRECISION, t.TABLE_SCHEMA, t.TABLE_NAME FROM INFORMATION_SCHEMA.TABLES t INNER JOIN INFORMATION_SCHEMA.COLUMNS c ON t.TABLE_SCHEMA = c.TABLE_SCHEMA AND t.TABLE_NAME = c.TABLE_NAME WHERE t.TABLE_SCHEMA = ? ORDER BY t.TABLE_SCHEMA, t.TABLE_NAME, c.ORDINAL_POSITION, c.COLUMN_NAME";
-        // Unquoted Snowflake names are stored in upper case, so the schema is upper-cased to
-        // match; a quoted mixed-case schema would find no rows.
-        cmd.Parameters.Add(new SnowflakeDbParameter("1", SFDataType.TEXT) { Value = model.Schema.ToUpper() });
+            cmd.CommandText = @"SELECT c.COLUMN_NAME, c.IS_NULLABLE, c.DATA_TYPE, c.CHARACTER_MAXIMUM_LENGTH, c.NUMERIC_PRECISION, c.NUMERIC_PRECISION_RADIX, c.NUMERIC_SCALE, c.IS_IDENTITY, c.DATETIME_PRECISION, t.TABLE_SCHEMA, t.TABLE_NAME FROM INFORMATION_SCHEMA.TABLES t INNER JOIN INFORMATION_SCHEMA.COLUMNS c ON t.TABLE_SCHEMA = c.TABLE_SCHEMA AND t.TABLE_NAME = c.TABLE_NAME WHERE t.TABLE_SCHEMA = ? ORDER BY t.TABLE_SCHEMA, t.TABLE_NAME, c.ORDINAL_POSITION, c.COLUMN_NAME";
+            // Unquoted Snowflake names are stored in upper case, so the schema is upper-cased to
+            // match; a quoted mixed-case schema would find no rows.
+            cmd.Parameters.Add(new SnowflakeDbParameter("1", SFDataType.TEXT) { Value = model.Schema.ToUpper() });
 
-        return await cmd.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+            return await cmd.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+        }
+        catch
+        {
+            await conn.DisposeAsync();
+            throw;
+        }
     }
 
     protected virtual async Task<DbDataReader> ExecutePrimaryKeyReaderAsync(string connectionString,
@@ -138,13 +147,22 @@ public class SnowflakeService : BaseService<SnowflakeModel>
     {
         var conn = CreateConnection(connectionString);
 
-        await conn.OpenAsync();
+        // A failure before the reader is returned closes the connection here.
+        try
+        {
+            await conn.OpenAsync();
 
-        await using var cmd = conn.CreateCommand();
+            await using var cmd = conn.CreateCommand();
 
-        cmd.CommandText = $"SHOW PRIMARY KEYS IN SCHEMA {QuoteIdentifier(model.Database)}.{QuoteIdentifier(model.Schema)}";
+            cmd.CommandText = $"SHOW PRIMARY KEYS IN SCHEMA {QuoteIdentifier(model.Database)}.{QuoteIdentifier(model.Schema)}";
 
-        return await cmd.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+            return await cmd.ExecuteReaderAsync(CommandBehavior.CloseConnection);
+        }
+        catch
+        {
+            await conn.DisposeAsync();
+            throw;
+        }
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public partial class UnityCatalogService : BaseService<UnityCatalogModel>
         var sourceSystemModel = new SourceSystemModel(Guid.NewGuid().ToString(), model.Name, "Databricks Unity", "Databricks Unity");
 
         // Created through a virtual factory so a subclass can supply its own client.
-        var httpClient = CreateHttpClient();
+        using var httpClient = CreateHttpClient();
 
         try
         {

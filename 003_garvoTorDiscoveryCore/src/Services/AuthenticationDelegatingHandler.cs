@@ -18,9 +18,10 @@ public class AuthenticationDelegatingHandler : DelegatingHandler
     {
         // First check ResilienceContext properties (for parallel scenarios)
         string? token = null;
-        // A token in the resilience context properties takes precedence over the shared cache.
-        var context = ResilienceContextPool.Shared.Get(cancellationToken);
-        if (context.Properties.TryGetValue(new ResiliencePropertyKey<string>("AuthToken"), out var contextToken))
+        // A token in the properties of the request's own resilience context takes precedence over
+        // the shared cache.
+        var context = request.GetResilienceContext();
+        if (context != null && context.Properties.TryGetValue(new ResiliencePropertyKey<string>("AuthToken"), out var contextToken))
         {
             token = contextToken;
         }

@@ -79,7 +79,6 @@ namespace garvoTor.Discovery.Common.Extensions
 
             // Handlers added before the resilience handler sit outside it in the handler chain.
             services.AddHttpClient("GarvotorApi")
-                .AddHttpMessageHandler<AuthenticationDelegatingHandler>()
                 .AddResilienceHandler("GarvotorResilience", (builder, context) =>
                 {
                     // This strategy is added first, so it is the outer one and wraps the token
@@ -135,6 +134,9 @@ namespace garvoTor.Discovery.Common.Extensions
                     // can reach the server at most 12 times.
                     builder.AddRetry(tokenRefreshRetryOptions);
                 });
+            // Added after the resilience handler, so it sits inside it and sets the token again on
+            // every retry.
+            services.AddHttpClient("GarvotorApi").AddHttpMessageHandler<AuthenticationDelegatingHandler>();
 
             return services;
         }

@@ -47,8 +47,9 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
 
                 // get columns name and type (physical name)
                 var name = item["name"]?.Value<string>();
-                // Nested types are JSON objects, not strings, and Value<string> may fail on them.
-                var type = item["type"]?.Value<string>() ?? string.Empty;
+                // Nested types are JSON objects, not strings; they take the kind they name, such as
+                // "struct", "array" or "map".
+                var type = ((item["type"] as JObject)?["type"] ?? item["type"])?.Value<string>() ?? string.Empty;
 
                 // rename "decimal(x,y)" to "decimal", as that won't be accepted before python/fastapi
                 type = System.Text.RegularExpressions.Regex.Replace(type, @"decimal\(\d+,\d+\)", "decimal");

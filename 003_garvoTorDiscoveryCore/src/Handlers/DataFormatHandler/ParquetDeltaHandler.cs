@@ -228,7 +228,8 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 return result; // No json files found
             }
             var dict = new Dictionary<string, SchemaField>();
-            foreach (string file in deltaJsonLogFiles)
+            // In log order, so the newest metaData action is read last.
+            foreach (string file in deltaJsonLogFiles.OrderBy(f => f.Name))
             {
                 var fileText = await _fileStorage.ReadText(file, Encoding.UTF8, cancellationToken);
                 if (fileText != null)
@@ -283,7 +284,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         private static async Task<List<SourceFieldModel>> ReadParquetStreamAsync(Stream stream)
         {
             var result = new List<SourceFieldModel>();
-            var reader = await ParquetReader.CreateAsync(stream);
+            await using var reader = await ParquetReader.CreateAsync(stream);
             var fieldDescriptionsMetadata = GetFieldDescriptionsFromMetadata(reader.Metadata?.KeyValueMetadata);
             foreach (var field in reader.Schema.GetDataFields())
             {
@@ -304,7 +305,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         private static async Task<List<SourceFieldModel>> ReadCheckpointStream(Stream stream)
         {
             var result = new List<SourceFieldModel>();
-            var reader = await ParquetReader.CreateAsync(stream);
+            await using var reader = await ParquetReader.CreateAsync(stream);
             using var rowGroupReader = reader.OpenRowGroupReader(0);
             var columns = reader.Schema.GetDataFields();
             // Extract partition columns
@@ -457,9 +458,10 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
             // Extract schema
             var schemaString = json["metaData"]?["schemaString"]?.Value<string>();
 
-            // Add extracted fields to the dictionary
+            // Each metaData action holds the whole schema, so it replaces the fields read before it.
             if (schemaString != null)
             {
+                dict.Clear();
                 ParseSchemaString(schemaString, dict, partitionColumns != null ? partitionColumns.ToArray() : null);
             }
         }
@@ -483,7 +485,8 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
             {
                 var physicalName = field["metadata"]?["delta.columnMapping.physicalName"]?.Value<string>();
                 string? name = field["name"]?.Value<string>();
-                string type = field["type"]?.Value<string>() ?? string.Empty;
+                // Nested types are JSON objects; they take the kind they name, such as "struct".
+                string type = ((field["type"] as JObject)?["type"] ?? field["type"])?.Value<string>() ?? string.Empty;
                 var fieldType = type;
                 int? precision = null;
                 int? scale = null;

@@ -30,14 +30,14 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
 
             switch (fieldTypeName)
             {
-                case "datetime":
-                // Int64 with a DATE logical type is reported as a date.
+                // A DATE logical type, on a DateTime or an Int64 column, is reported as a date.
+                case "datetime" when fieldSchema?.LogicalType?.DATE is not null:
                 case "int64" when fieldSchema?.LogicalType?.DATE is not null:
                     type = "date";
                     break;
                 // Either legacy INT96 storage with no logical type or an explicit TIMESTAMP
                 // logical type counts as a timestamp.
-                case "int64" when (fieldSchema?.LogicalType is null &&
+                case "int64" or "datetime" when (fieldSchema?.LogicalType is null &&
                                    fieldSchema?.Type is Parquet.Meta.Type.INT96 ||
                                    fieldSchema?.LogicalType?.TIMESTAMP is not null):
                     // "physical" type is actually "timestamp", give it the right name here
@@ -100,6 +100,8 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 fieldList.Add(sourceField);
             }
 
+            // ParquetReader is only asynchronously disposable; this waits for it like the open.
+            reader.DisposeAsync().AsTask().Wait();
             return fieldList;
         }
 

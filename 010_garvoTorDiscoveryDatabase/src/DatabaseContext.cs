@@ -19,6 +19,10 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
     /// </summary>
     private readonly ConcurrentDictionary<string, bool> _modifiedCollections = new();
     /// <summary>
+    /// Paths of the stored files that failed to read or parse at the last load. Saves keep them.
+    /// </summary>
+    private readonly ConcurrentDictionary<string, bool> _unreadableFiles = new();
+    /// <summary>
     /// Updated at initialization and after each successful SaveChangesAsync, using local time.
     /// </summary>
     public readonly ConcurrentDictionary<string, DateTime> LastSaveTimestamps = new();
@@ -80,6 +84,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
     /// </summary>
     private async Task LoadDataAsync()
     {
+        _unreadableFiles.Clear();
         var loadTasks = new List<Task>
         {
             LoadCollectionAsync<CsvDirectoryModel>(CsvDirectoriesLiteral, list => CsvDirectories = list),
@@ -123,8 +128,8 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
     /// <summary>
     /// A missing folder yields an empty list. Files that are blank or deserialize to null are
-    /// skipped. A file that fails to read or parse is logged and skipped, and the remaining files
-    /// still load.
+    /// skipped. A file that fails to read or parse is logged, skipped and remembered, so that saves
+    /// keep it, and the remaining files still load.
     /// </summary>
     private async Task<List<T>> LoadFromDirectoryAsync<T>(string directoryPath) where T : IDiscoveryModel
     {
@@ -156,10 +161,12 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
             catch (JsonException jsonEx)
             {
                 _messenger.Send(new LogMessageError($"Failed to deserialize file {filePath}: {jsonEx.Message}", jsonEx));
+                _unreadableFiles[filePath] = true;
             }
             catch (Exception ex)
             {
                 _messenger.Send(new LogMessageError($"Error reading file {filePath}: {ex.Message}", ex));
+                _unreadableFiles[filePath] = true;
             }
         }
 
@@ -544,9 +551,9 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
     /// <summary>
     /// Writes one file per entity, named after the sanitized entity name, then deletes any .json
-    /// file in the folder that this pass did not write. Any failure is logged and rethrown as
-    /// InvalidOperationException, which makes SaveChangesAsync throw and leaves the modified flags
-    /// set.
+    /// file in the folder that this pass did not write and that did not fail to load. Any failure
+    /// is logged and rethrown as InvalidOperationException, which makes SaveChangesAsync throw
+    /// and leaves the modified flags set.
     /// </summary>
     private async Task SaveCollectionToDirectoryAsync<T>(List<T> collection, string directoryName) where T : IDiscoveryModel
     {
@@ -564,7 +571,8 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
                 .Select(Path.GetFileNameWithoutExtension)
                 .ToHashSet();
 
-            var currentFileNames = new HashSet<string>();
+            // A file that failed to load keeps its name: it is neither overwritten nor removed.
+            var currentFileNames = existingFiles.Where(name => _unreadableFiles.ContainsKey(Path.Combine(directoryPath, name + ".json"))).ToHashSet();
 
             // Process each entity
             foreach (var entity in collection)

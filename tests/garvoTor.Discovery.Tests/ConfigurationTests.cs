@@ -153,6 +153,20 @@ public class ConfigurationTests
     }
 
     [Fact]
+    public void SavesKeepAStoredFileThatFailedToLoad()
+    {
+        using var cli = new CliRunner();
+        cli.Run(["create", "CSV Local", "-n", "sales", "-p", .. SalesProperties]);
+        File.WriteAllText(Stored(cli, "CsvDirectories", "sales"), "{\"Name\": \"sal");
+
+        cli.Run(["create", "CSV Local", "-n", "other", "-p", .. SalesProperties]);
+        cli.Run(["create", "CSV Local", "-n", "sales", "-p", .. SalesProperties]);
+
+        Assert.Equal("{\"Name\": \"sal", File.ReadAllText(Stored(cli, "CsvDirectories", "sales")));
+        Assert.True(File.Exists(Stored(cli, "CsvDirectories", "sales_1")));
+    }
+
+    [Fact]
     public void StartMigratesALegacyStoreIntoOneFilePerConfiguration()
     {
         using var cli = new CliRunner();

@@ -423,7 +423,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(CsvDirectoriesLiteral))
+            if (_modifiedCollections.TryUpdate(CsvDirectoriesLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(CsvDirectories, CsvDirectoriesLiteral));
             }
@@ -431,7 +431,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(SqlServersLiteral))
+            if (_modifiedCollections.TryUpdate(SqlServersLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(SqlServers, SqlServersLiteral));
             }
@@ -439,7 +439,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(ParquetFilesLiteral))
+            if (_modifiedCollections.TryUpdate(ParquetFilesLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(ParquetFiles, ParquetFilesLiteral));
             }
@@ -447,7 +447,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(ParquetAzureFilesLiteral))
+            if (_modifiedCollections.TryUpdate(ParquetAzureFilesLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(ParquetAzureFiles, ParquetAzureFilesLiteral));
             }
@@ -455,7 +455,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(SnowflakeServersLiteral))
+            if (_modifiedCollections.TryUpdate(SnowflakeServersLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(SnowflakeServers, SnowflakeServersLiteral));
             }
@@ -463,7 +463,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(MySqlServersLiteral))
+            if (_modifiedCollections.TryUpdate(MySqlServersLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(MySqlServers, MySqlServersLiteral));
             }
@@ -471,7 +471,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(PostgreSqlServersLiteral))
+            if (_modifiedCollections.TryUpdate(PostgreSqlServersLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(PostgreSqlServers, PostgreSqlServersLiteral));
             }
@@ -479,7 +479,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(OracleServersLiteral))
+            if (_modifiedCollections.TryUpdate(OracleServersLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(OracleServers, OracleServersLiteral));
             }
@@ -487,7 +487,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(CsvAzureConfigsLiteral))
+            if (_modifiedCollections.TryUpdate(CsvAzureConfigsLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(CsvAzureConfigs, CsvAzureConfigsLiteral));
             }
@@ -495,7 +495,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(ParquetAwsFilesLiteral))
+            if (_modifiedCollections.TryUpdate(ParquetAwsFilesLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(ParquetAwsFiles, ParquetAwsFilesLiteral));
             }
@@ -503,7 +503,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(CsvAwsConfigsLiteral))
+            if (_modifiedCollections.TryUpdate(CsvAwsConfigsLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(CsvAwsConfigs, CsvAwsConfigsLiteral));
             }
@@ -511,7 +511,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(JsonDirectoriesLiteral))
+            if (_modifiedCollections.TryUpdate(JsonDirectoriesLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(JsonDirectories, JsonDirectoriesLiteral));
             }
@@ -519,7 +519,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(UnityCatalogsLiteral))
+            if (_modifiedCollections.TryUpdate(UnityCatalogsLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(UnityCatalogs, UnityCatalogsLiteral));
             }
@@ -527,23 +527,22 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
         lock (_lockObject)
         {
-            if (_modifiedCollections.GetValueOrDefault(ParquetOneLakeFilesLiteral))
+            if (_modifiedCollections.TryUpdate(ParquetOneLakeFilesLiteral, false, true))
             {
                 saveTasks.Add(SaveCollectionToDirectoryAsync(ParquetOneLakeFiles, ParquetOneLakeFilesLiteral));
             }
         }
 
-        // If any collection fails to save, WhenAll throws here and the reset below is skipped, so
-        // every flag stays true and the next call tries again.
+        // Each flag was cleared as its collection was queued, so a collection flagged again while
+        // the saves run stays flagged. A collection that fails to save flags itself again, and
+        // WhenAll throws here, so the next call tries again.
         await Task.WhenAll(saveTasks);
 
-        // Every flag is cleared and every timestamp is refreshed, not only those for the
-        // collections saved in this call.
+        // Every timestamp is refreshed, not only those for the collections saved in this call.
         lock (_lockObject)
         {
             foreach (var collection in _modifiedCollections.Keys.ToList())
             {
-                _modifiedCollections[collection] = false;
                 LastSaveTimestamps[collection] = DateTime.Now;
             }
         }
@@ -552,8 +551,8 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
     /// <summary>
     /// Writes one file per entity, named after the sanitized entity name, then deletes any .json
     /// file in the folder that this pass did not write and that did not fail to load. Any failure
-    /// is logged and rethrown as InvalidOperationException, which makes SaveChangesAsync throw
-    /// and leaves the modified flags set.
+    /// is logged, flags the collection as modified again and is rethrown as
+    /// InvalidOperationException, which makes SaveChangesAsync throw.
     /// </summary>
     private async Task SaveCollectionToDirectoryAsync<T>(List<T> collection, string directoryName) where T : IDiscoveryModel
     {
@@ -641,6 +640,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
         {
             var errorMessage = $"Failed to save {directoryName}: {ex.Message}";
             _messenger.Send(new LogMessageError(errorMessage, ex));
+            MarkCollectionAsModified(directoryName);
             throw new InvalidOperationException(errorMessage, ex);
         }
     }

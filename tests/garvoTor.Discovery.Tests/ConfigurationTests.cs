@@ -1,4 +1,8 @@
 using garvoTor.Discovery.CLI.Commands;
+using garvoTor.Discovery.Config;
+using garvoTor.Discovery.Database;
+using garvoTor.Discovery.Messaging;
+using garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels;
 
 namespace garvoTor.Discovery.Tests;
 
@@ -167,6 +171,30 @@ public class ConfigurationTests
     }
 
     [Fact]
+    public async Task ACollectionFlaggedWhileAnotherSavesIsSavedNextTime()
+    {
+        using var cli = new CliRunner();
+        DatabaseContext context = null!;
+        context = new DatabaseContext(new StorageIn(cli.DataStorage), new OnInformation(message =>
+        {
+            // Runs inside the JsonDirectories save, after the CsvDirectories flag was checked.
+            if (message.Contains("JsonDirectories") && context.CsvDirectories.Count == 0)
+            {
+                context.CsvDirectories.Add(new CsvDirectoryModel(Guid.NewGuid()) { Name = "sales" });
+                context.MarkCollectionAsModified<CsvDirectoryModel>();
+            }
+        }));
+        await context.InitializeAsync();
+        context.JsonDirectories.Add(new JsonDirectoryModel(Guid.NewGuid()) { Name = "docs" });
+        context.MarkCollectionAsModified<JsonDirectoryModel>();
+
+        await context.SaveChangesAsync();
+        await context.SaveChangesAsync();
+
+        Assert.True(File.Exists(Stored(cli, "CsvDirectories", "sales")));
+    }
+
+    [Fact]
     public void StartMigratesALegacyStoreIntoOneFilePerConfiguration()
     {
         using var cli = new CliRunner();
@@ -211,5 +239,22 @@ public class ConfigurationTests
         var properties = PropertyHandler.ParseCommandLineProperties(["Url=a=b", "NoValue", "Key=1", "Key=2"]);
         Assert.Equal(new Dictionary<string, string> { ["Url"] = "a=b", ["Key"] = "2" }, properties);
         Assert.Throws<NotSupportedException>(() => PropertyHandler.ReadPropertiesFromFile("props.txt"));
+    }
+
+    private sealed class StorageIn(string folder) : SettingsManager
+    {
+        public override string DataStorageDirectory => folder;
+    }
+
+    private sealed class OnInformation(Action<string> handler) : IMessenger
+    {
+        public void Send<TMessage>(TMessage message) where TMessage : class
+        {
+            if (message is LogMessageInformation information) handler(information.Message);
+        }
+
+        public void Register<TMessage>(object recipient, CommunityToolkit.Mvvm.Messaging.MessageHandler<object, TMessage> handler) where TMessage : class { }
+
+        public void UnregisterAll(object recipient) { }
     }
 }

@@ -623,8 +623,10 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
                 File.Move(tempFilePath, finalFilePath);
             }
 
-            // Remove orphaned files
-            var filesToRemove = existingFiles.Except(currentFileNames);
+            // Remove orphaned files: only names still listed after the writes, because on a
+            // case-insensitive file system an entity renamed only in letter case has replaced its
+            // old file, which the old name would now find.
+            var filesToRemove = existingFiles.Intersect(Directory.GetFiles(directoryPath, "*.json").Select(Path.GetFileNameWithoutExtension)).Except(currentFileNames);
             foreach (var fileToRemove in filesToRemove)
             {
                 var orphanedFilePath = Path.Combine(directoryPath, fileToRemove + ".json");

@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using Amazon.S3;
 using Amazon.S3.Model;
+using garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler;
 
 namespace garvoTor.Discovery.Tests;
 
@@ -28,6 +29,7 @@ public sealed class CloudFixture : IAsyncLifetime
         await TestData.Delta(Path.Combine(Root, "lake", "checkpointed"), withCheckpoint: true);
 
         Moto = new StubProcess("moto_server", port => ["-H", "127.0.0.1", "-p", port.ToString()]);
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", Moto.Url);
         using var s3 = new AmazonS3Client("test", "test", new AmazonS3Config { ServiceURL = Moto.Url, ForcePathStyle = true });
         await s3.PutBucketAsync(Bucket);
         foreach (var file in Directory.GetFiles(Root, "*", SearchOption.AllDirectories))
@@ -46,6 +48,7 @@ public sealed class CloudFixture : IAsyncLifetime
 
     public Task DisposeAsync()
     {
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", null);
         Moto?.Dispose();
         Adls?.Dispose();
         Directory.Delete(Root, true);
@@ -56,7 +59,8 @@ public sealed class CloudFixture : IAsyncLifetime
 /// <summary>
 /// Job C7 for CSV AWS, Parquet AWS, CSV Azure and Parquet Azure: each gives the same objects and
 /// columns as the local source on the same files; a wrong bucket or container, or a missing key,
-/// gives an error and no file.
+/// gives an error and no file. The S3 and Data Lake storages and flat-file handlers, called
+/// directly, tell folders from files and list them in full.
 /// </summary>
 public class CloudDiscoveryTests(CloudFixture cloud) : IClassFixture<CloudFixture>
 {
@@ -182,5 +186,62 @@ public class CloudDiscoveryTests(CloudFixture cloud) : IClassFixture<CloudFixtur
             [CsvType, "Path=csv", .. CsvFormat, $"AzureStorageAccountName={CloudFixture.Account}", $"AzureContainerUrl={AzureUrl()}"]);
         Assert.Contains("NO FILE", missingKey);
         Assert.Contains("Value cannot be null", missingKey);
+    }
+
+    [Fact]
+    public async Task S3FolderChecksDoNotMatchASiblingThatStartsTheSame()
+    {
+        using var storage = Files.Of.AmazonS3("test", "test", CloudFixture.Bucket);
+        Assert.True(await storage.DirectoryExists("lake/events"));
+        Assert.False(await storage.DirectoryExists("lake/event"));
+
+        var handler = new S3FlatFileDiscoveryHandler("test", "test", CloudFixture.Bucket);
+        Assert.True(await handler.DirectoryExistsAsync("lake/events"));
+        Assert.False(await handler.DirectoryExistsAsync("lake/event"));
+        Assert.True(await handler.DirectoryContainsDeltaFilesAsync("lake/plain"));
+        Assert.False(await handler.DirectoryContainsDeltaFilesAsync("lake/flat"));
+    }
+
+    [Fact]
+    public async Task S3RecursiveFolderListingsGiveEverySubfolder()
+    {
+        using var storage = Files.Of.AmazonS3("test", "test", CloudFixture.Bucket);
+        Assert.Equal(["lake/events/region=eu/", "lake/events/region=eu/day=1/"],
+            (await storage.ListDirectories("lake/events", true)).Select(d => (string)d));
+
+        var handler = new S3FlatFileDiscoveryHandler("test", "test", CloudFixture.Bucket);
+        Assert.Equal(["region=eu", "region=eu/day=1"], await handler.GetDirectoriesAsync("lake/events", true));
+    }
+
+    [Fact]
+    public async Task S3FolderOfMoreThanOnePageIsReadToTheEnd()
+    {
+        using var s3 = new AmazonS3Client("test", "test", new AmazonS3Config { ServiceURL = cloud.Moto.Url, ForcePathStyle = true });
+        await Parallel.ForEachAsync(Enumerable.Range(0, 1000).Select(i => $"many/a{i:D4}.txt").Append("many/b.csv").Append("many/sub/c.txt"),
+            async (key, _) => await s3.PutObjectAsync(new PutObjectRequest { BucketName = CloudFixture.Bucket, Key = key, ContentBody = "x" }));
+
+        var handler = new S3FlatFileDiscoveryHandler("test", "test", CloudFixture.Bucket);
+        Assert.Equal("many/b.csv", await handler.GetLatestFileAsync("many/", ".csv"));
+        Assert.Equal(["many/b.csv"], await handler.GetAllFilesAsync("many/", ".csv"));
+        Assert.Equal(["sub"], await handler.GetDirectoriesAsync("many", false));
+        Assert.Empty(await handler.GetAllFilesAsync("none/", ".csv"));
+    }
+
+    [Fact]
+    public async Task AzureFileListingWithAMaskLeavesOutFoldersOfThatName()
+    {
+        TestData.Write(Path.Combine(cloud.Root, "spark", "out.parquet", "part-0.parquet"), "x");
+        using var storage = Files.Of.AzureDataLakeFileStorage(AzureUrl(), CloudFixture.Account, CloudFixture.Key);
+        Assert.Equal(["spark/out.parquet/part-0.parquet"], (await storage.ListFiles("spark", "*.parquet", true)).Select(f => (string)f));
+        var handler = new AzureFlatFileDiscoveryHandler(AzureUrl(), CloudFixture.Account, CloudFixture.Key);
+        Assert.Equal(["spark/out.parquet/part-0.parquet"], await handler.GetAllFileAsync("spark", ".parquet"));
+    }
+
+    [Fact]
+    public async Task AzureSubfolderListingGivesFoldersOnlyWithNamesRelativeToTheFolder()
+    {
+        TestData.Write(Path.Combine(cloud.Root, "nest", "a", "nest", "c", "d.csv"), "x");
+        var handler = new AzureFlatFileDiscoveryHandler(AzureUrl(), CloudFixture.Account, CloudFixture.Key);
+        Assert.Equal(["a", "a/nest", "a/nest/c"], await handler.GetDirectoriesAsync("nest", true));
     }
 }

@@ -32,7 +32,7 @@ internal class AwsS3FileStorage : BaseFileStorage
 
     public override async Task<List<IOEntry>> ListDirectories(IOPath path = null, bool recurse = false, CancellationToken cancellationToken = default)
     {
-        var delimiter = recurse ? null : "/";
+        var delimiter = "/";
         // A root path lists from the start of the bucket with no prefix.
         var prefix = IOPath.IsRoot(path) ? null : path?.NLWTS;
 
@@ -58,6 +58,11 @@ internal class AwsS3FileStorage : BaseFileStorage
             // IsTruncated is nullable, and only an explicit true fetches the next page.
             continuationToken = response.IsTruncated == true ? response.NextContinuationToken : null;
         } while (continuationToken != null);
+
+        // Common prefixes come one level at a time, so recursion lists each folder found in turn.
+        if (recurse)
+            foreach (var directory in result.ToList())
+                result.AddRange(await ListDirectories(directory.Path, true, cancellationToken));
         
         return result;
     }
@@ -103,7 +108,7 @@ internal class AwsS3FileStorage : BaseFileStorage
     {
         // The whole object is copied into memory, so the returned stream is seekable and needs
         // memory equal to the object size.
-        var response = await _s3Client.GetObjectAsync(_bucketName, path.NLS, cancellationToken);
+        using var response = await _s3Client.GetObjectAsync(_bucketName, path.NLS, cancellationToken);
         var memoryStream = new MemoryStream();
         await response.ResponseStream.CopyToAsync(memoryStream, cancellationToken);
         // Rewinds so callers read from the first byte.
@@ -116,7 +121,7 @@ internal class AwsS3FileStorage : BaseFileStorage
         var request = new ListObjectsV2Request
         {
             BucketName = _bucketName,
-            Prefix = path.NLS,
+            Prefix = path.NLWTS,
             Delimiter = "/",
             MaxKeys = 1
         };

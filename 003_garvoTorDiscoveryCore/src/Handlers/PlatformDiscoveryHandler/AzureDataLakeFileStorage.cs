@@ -78,12 +78,12 @@ internal class AzureDataLakeFileStorage : BaseFileStorage
     /// <inheritdoc />
     public override async Task<bool> FileExists(IOPath path, CancellationToken cancellationToken = default)
     {
-        // Every RequestFailedException is reported as false, not only not-found errors.
+        // Only BlobNotFound maps to false; any other service error propagates to the caller.
         try
         {
             return await _fileSystemClient.FileExistsAsync(path, cancellationToken);
         }
-        catch (RequestFailedException)
+        catch (RequestFailedException ex) when (ex.ErrorCode == BlobErrorCode.BlobNotFound)
         {
             return false;
         }
@@ -135,7 +135,7 @@ internal class AzureDataLakeFileStorage : BaseFileStorage
         // "*" also matches separators. So "*.json" matches at any depth. Matching is
         // case-insensitive by default.
         return await pathsAsync
-            .Where(item => FileSystemName.MatchesSimpleExpression(fileNameMask, item.Name))
+            .Where(item => item.IsDirectory.HasValue && !item.IsDirectory.Value && FileSystemName.MatchesSimpleExpression(fileNameMask, item.Name))
             .Select(item => ToIOEntry(item, true))
             .ToListAsync(cancellationToken);
     }

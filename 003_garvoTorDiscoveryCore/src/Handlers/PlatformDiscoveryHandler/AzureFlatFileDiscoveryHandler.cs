@@ -43,10 +43,11 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
 
         public async Task<List<string>> GetDirectoriesAsync(string folderName, bool recursive)
         {
-            // Strips the "folderName/" prefix so names come back relative; a folder name with a
-            // trailing slash would leave the prefix in place.
+            // Keeps folders only and strips the leading "folderName/" so names come back relative; a
+            // folder name with a trailing slash would leave the prefix in place.
             return await _fileSystemClient.GetDirectoryClient(folderName).GetPathsAsync(recursive)
-                .Select(x => x.Name.Replace(folderName + "/", "")).ToListAsync();
+                .Where(x => x.IsDirectory == true)
+                .Select(x => x.Name.StartsWith(folderName + "/") ? x.Name[(folderName.Length + 1)..] : x.Name).ToListAsync();
         }
 
         public async Task<string> GetLatestFileAsync(string folderName, string mask)
@@ -54,7 +55,7 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
             // Lists recursively and matches the mask only as a name suffix, so ".parquet" also
             // matches files in nested subfolders.
             List<PathItem> files = await _fileSystemClient.GetDirectoryClient(folderName)
-                .GetPathsAsync(true).Where(item => item.Name.EndsWith(mask)).ToListAsync();
+                .GetPathsAsync(true).Where(item => item.IsDirectory != true && item.Name.EndsWith(mask)).ToListAsync();
 
             // An empty string, not null, means no file matched.
             if (files.Count != 0)
@@ -66,7 +67,7 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
         public List<string> GetAllFile(string folderName, string mask)
         {
             List<PathItem> files = _fileSystemClient.GetDirectoryClient(folderName)
-                .GetPaths(true).Where(item => item.Name.EndsWith(mask)).ToList();
+                .GetPaths(true).Where(item => item.IsDirectory != true && item.Name.EndsWith(mask)).ToList();
 
             // Results are newest first by last-modified time; an empty match gives an empty list,
             // never null.
@@ -78,7 +79,7 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
         public async Task<List<string>> GetAllFileAsync(string folderName, string mask)
         {
             List<PathItem> files = await _fileSystemClient.GetDirectoryClient(folderName)
-                .GetPathsAsync(true).Where(item => item.Name.EndsWith(mask)).ToListAsync();
+                .GetPathsAsync(true).Where(item => item.IsDirectory != true && item.Name.EndsWith(mask)).ToListAsync();
             return files.Count == 0
                 ? new()
                 : files.OrderByDescending(y => y.LastModified).Select(x => x.Name).ToList();

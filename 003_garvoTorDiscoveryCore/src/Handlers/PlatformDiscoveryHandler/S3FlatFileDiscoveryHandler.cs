@@ -35,12 +35,13 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
         public async Task<bool> DirectoryExistsAsync(string folderName)
         {
             // slightly slow
+            if (!folderName.EndsWith('/')) folderName += "/";
             ListObjectsV2Request request = new() { BucketName = _bucketName, Prefix = folderName, MaxKeys = 1 };
 
-            // Any object under the prefix counts, and the prefix has no trailing slash, so "data"
-            // also matches "data2/x".
+            // Any object under "folderName/" counts, so "data" does not match "data2/x"; an empty
+            // listing leaves S3Objects null.
             ListObjectsV2Response? response = await _s3Client.ListObjectsV2Async(request);
-            return response.S3Objects.Count != 0;
+            return response.S3Objects?.Count > 0;
         }
 
         public async Task<bool> FileExistsAsync(string fileName)
@@ -63,25 +64,25 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
             // fast
             if (!folderName.EndsWith('/')) folderName += "/";
 
-            // Without a delimiter no common prefixes come back, so a recursive call yields an
-            // empty list.
+            // Common prefixes come one level at a time, so a recursive call lists each subfolder in
+            // turn.
             ListObjectsV2Request request = new()
             {
                 BucketName = _bucketName,
                 Prefix = folderName,
-                Delimiter = recursive ? null : "/"
+                Delimiter = "/"
             };
 
-            ListObjectsV2Response? response = await _s3Client.ListObjectsV2Async(request);
-            // No common prefixes means no subfolders, and the result is an empty list.
-            if (response?.CommonPrefixes == null) return new();
-
-            List<string> entitiesNames = response.CommonPrefixes.ToList();
+            // The paginator reads every page; no common prefixes means no subfolders, and the
+            // result is an empty list.
+            List<string> entitiesNames = await _s3Client.Paginators.ListObjectsV2(request).CommonPrefixes.ToListAsync();
+            if (recursive)
+                foreach (string prefix in entitiesNames.ToList())
+                    entitiesNames.AddRange((await GetDirectoriesAsync(prefix, true)).Select(name => prefix + name));
             for (int i = 0; i < entitiesNames.Count; i++)
             {
-                // Turns "base/sub/" into "sub"; Replace removes every occurrence of the prefix,
-                // not just the leading one.
-                entitiesNames[i] = entitiesNames[i].Replace(folderName, string.Empty).TrimEnd('/');
+                // Turns "base/sub/" into "sub"; only the leading prefix is removed.
+                entitiesNames[i] = entitiesNames[i][folderName.Length..].TrimEnd('/');
             }
 
             return entitiesNames;
@@ -89,8 +90,7 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
 
         public async Task<string> GetLatestFileAsync(string folderName, string mask)
         {
-            // One request returns a single page of at most 1000 keys, so a file beyond that is
-            // never seen.
+            // The paginator reads every page of at most 1000 keys, so no file is missed.
             ListObjectsV2Request request = new()
             {
                 BucketName = _bucketName,
@@ -99,10 +99,10 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
             };
 
             // get all paths that end with the mask. those should all be multi-file paths for each entity
-            ListObjectsV2Response response = await _s3Client.ListObjectsV2Async(request);
+            List<S3Object> allObjects = await _s3Client.Paginators.ListObjectsV2(request).S3Objects.ToListAsync();
 
             // A mask is a suffix match, for example ".parquet"; the newest key comes first.
-            List<S3Object> objects = response.S3Objects.Where(o => o.Key.EndsWith(mask)).OrderByDescending(o => o.LastModified).ToList();
+            List<S3Object> objects = allObjects.Where(o => o.Key.EndsWith(mask)).OrderByDescending(o => o.LastModified).ToList();
 
             return objects.Count != 0 ? objects[0].Key : string.Empty;
         }
@@ -111,8 +111,8 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
         {
             ListObjectsV2Request request = new() { BucketName = _bucketName, Prefix = folderName };
 
-            // Only the first page of keys is read, and the order is newest first.
-            List<string>? result = (await _s3Client.ListObjectsV2Async(request)).S3Objects
+            // Every page of keys is read, and the order is newest first.
+            List<string>? result = (await _s3Client.Paginators.ListObjectsV2(request).S3Objects.ToListAsync())
                   .Where(o => o.Key.EndsWith(mask)).OrderByDescending(o => o.LastModified)
                   .Select(o => o.Key).ToList();
             return result;
@@ -126,7 +126,7 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
 
         public async Task<MemoryStream> LoadFileIntoMemoryStreamAsync(string filePath)
         {
-            GetObjectResponse response = await GetFileAsync(filePath);
+            using GetObjectResponse response = await GetFileAsync(filePath);
 
             // The whole object is buffered so callers get a seekable stream.
             MemoryStream memoryStream = new();

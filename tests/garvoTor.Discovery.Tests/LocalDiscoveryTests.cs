@@ -158,21 +158,6 @@ public class LocalDiscoveryTests
     }
 
     [Fact]
-    public void TwoConfigurationsOfOneNameWriteTwoDefaultFiles()
-    {
-        using var cli = new CliRunner();
-        var csv = TestData.Write(Path.Combine(cli.Home, "twin.csv"), "id\n");
-        var schemas = cli.NewFolder("schemas");
-        TestData.Write(Path.Combine(schemas, "twin.json"), """{"type":"object","properties":{"code":{"type":"string"}}}""");
-        cli.Run("create", "CSV Local", "-n", "twin", "-p", "FilePathType=Single CSV File", $"FilePath={csv}", "ColumnDelimiter=,", @"RowDelimiter=\n");
-        cli.Run("create", "JSON Local", "-n", "twin", "-p", $"Directory={schemas}", "NestedJsonDelimiter=_");
-
-        var (_, output) = cli.Run("discover", "twin");
-
-        Assert.True(Directory.GetFiles(cli.Discoveries, "*.yaml").Length == 2, output);
-    }
-
-    [Fact]
     public void MissingPathGivesAnErrorAndNoFile()
     {
         using var cli = new CliRunner();

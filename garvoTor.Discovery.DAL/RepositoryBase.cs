@@ -152,11 +152,8 @@ namespace garvoTor.Discovery.DAL
             if (index == -1)
                 throw new InvalidOperationException($"Entity with ID {id} not found for LastExecutionTime update.");
 
-            var currentEntity = _dbContext.Set<T>()[index];
+            var updatedEntity = _dbContext.Set<T>()[index];
             
-            // This copies only the reference for a class type, so the stored item is changed in
-            // place.
-            var updatedEntity = currentEntity;
             // Uses local time, not UTC, when no time is given.
             updatedEntity.LastExecutionTime = executionTime ?? DateTime.Now;
             

@@ -4,8 +4,10 @@ using System.Threading.Tasks;
 using garvoTor.Discovery.Config;
 using garvoTor.Discovery.Core.DiscoveryServices;
 using garvoTor.Discovery.Core.Handlers.DataFormatHandler;
+using garvoTor.Discovery.Core.Services;
 using garvoTor.Discovery.Core.Storage;
 using garvoTor.Discovery.Helpers;
+using garvoTor.Discovery.Messaging;
 using garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -36,9 +38,9 @@ public partial class ParquetOneLakeViewModel : BaseViewModel<ParquetOneLakeModel
         SettingsManager settingsManager,
         ParquetOneLakeModel model,
         IDiscoveryStorageAdapterFactory storageAdapterFactory,
-        garvoTor.Discovery.Core.Services.IGarvotorApiClient apiClient,
-        garvoTor.Discovery.Core.Services.IAuthenticationCacheService authCacheService,
-        garvoTor.Discovery.Messaging.IMessenger messenger) : base(model, apiClient, authCacheService, messenger)
+        IGarvotorApiClient apiClient,
+        IAuthenticationCacheService authCacheService,
+        IMessenger messenger) : base(model, apiClient, authCacheService, messenger)
     {
         this.service             = service;
         this.navigationMapper    = navigationMapper;

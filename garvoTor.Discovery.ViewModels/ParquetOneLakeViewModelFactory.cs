@@ -4,6 +4,7 @@ using garvoTor.Discovery.Messaging;
 using garvoTor.Discovery.Core.Services;
 using garvoTor.Discovery.Core.Storage;
 using garvoTor.Discovery.Core.DiscoveryServices;
+using garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels;
 
 namespace garvoTor.Discovery.ViewModels
 {
@@ -11,9 +12,9 @@ namespace garvoTor.Discovery.ViewModels
     /// The main view model is passed on each call rather than injected, so the factory keeps no
     /// reference to it.
     /// </summary>
-    public class ParquetOneLakeViewModelFactory : IViewModelFactory<ParquetOneLakeViewModel , garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels.ParquetOneLakeModel>
+    public class ParquetOneLakeViewModelFactory : IViewModelFactory<ParquetOneLakeViewModel , ParquetOneLakeModel>
 	{
-		private IService<garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels.ParquetOneLakeModel> _service;
+		private IService<ParquetOneLakeModel> _service;
 		private INavigationMapper _navigationMapper;
 		private SettingsManager _settingsManager;
 		private IDiscoveryStorageAdapterFactory _storageAdapterFactory;
@@ -21,7 +22,7 @@ namespace garvoTor.Discovery.ViewModels
 		private IAuthenticationCacheService _authCacheService;
 		private IMessenger _messenger;
 
-		public ParquetOneLakeViewModelFactory(IService<garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels.ParquetOneLakeModel> service, INavigationMapper navigationMapper, SettingsManager settingsManager, IDiscoveryStorageAdapterFactory storageAdapterFactory, IGarvotorApiClient apiClient, IAuthenticationCacheService authCacheService, IMessenger messenger)
+		public ParquetOneLakeViewModelFactory(IService<ParquetOneLakeModel> service, INavigationMapper navigationMapper, SettingsManager settingsManager, IDiscoveryStorageAdapterFactory storageAdapterFactory, IGarvotorApiClient apiClient, IAuthenticationCacheService authCacheService, IMessenger messenger)
         {
 			_service = service;
 			_navigationMapper = navigationMapper;
@@ -36,7 +37,7 @@ namespace garvoTor.Discovery.ViewModels
         /// Every view model gets the same injected service instances; only the model and the main
         /// view model differ between calls.
         /// </summary>
-        public ParquetOneLakeViewModel Create(garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels.ParquetOneLakeModel model, MainViewModel mainViewModel) =>
+        public ParquetOneLakeViewModel Create(ParquetOneLakeModel model, MainViewModel mainViewModel) =>
             new(_service ,_navigationMapper, mainViewModel, _settingsManager, model, _storageAdapterFactory, _apiClient, _authCacheService, _messenger);
 
 		/// <summary>
@@ -44,6 +45,6 @@ namespace garvoTor.Discovery.ViewModels
 		/// enumeration builds a new set of instances. Materialize it once when the same objects
 		/// must be kept. An empty list yields an empty sequence.
 		/// </summary>
-		public IEnumerable<ParquetOneLakeViewModel> Create(IEnumerable<garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels.ParquetOneLakeModel> models, MainViewModel mainViewModel) => models.Select(x => Create(x, mainViewModel));
+		public IEnumerable<ParquetOneLakeViewModel> Create(IEnumerable<ParquetOneLakeModel> models, MainViewModel mainViewModel) => models.Select(x => Create(x, mainViewModel));
 	}
 }

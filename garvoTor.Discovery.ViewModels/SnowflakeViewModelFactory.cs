@@ -48,9 +48,7 @@ public class SnowflakeViewModelFactory : IViewModelFactory<SnowflakeViewModel, S
     {
         // Each call builds a new view model. Two calls with the same model give two view models
         // that edit that one model.
-        var viewModel = new SnowflakeViewModel(_service, _navigationMapper, mainViewModel, _settingsManager, model, _storageAdapterFactory, _apiClient, _authCacheService, _messenger);
-
-        return viewModel;
+        return new SnowflakeViewModel(_service, _navigationMapper, mainViewModel, _settingsManager, model, _storageAdapterFactory, _apiClient, _authCacheService, _messenger);
     }
 
     public IEnumerable<SnowflakeViewModel> Create(IEnumerable<SnowflakeModel> models, MainViewModel mainViewModel)

@@ -48,9 +48,7 @@ public class SqlServerViewModelFactory : IViewModelFactory<SqlServerViewModel, S
     {
         // Each call builds a new view model. Two calls with the same model give two view models
         // that edit that one model.
-        var viewModel = new SqlServerViewModel(_service, _navigationMapper, mainViewModel, _settingsManager, model, _storageAdapterFactory, _apiClient, _authCacheService, _messenger);
-
-        return viewModel;
+        return new SqlServerViewModel(_service, _navigationMapper, mainViewModel, _settingsManager, model, _storageAdapterFactory, _apiClient, _authCacheService, _messenger);
     }
 
     public IEnumerable<SqlServerViewModel> Create(IEnumerable<SqlServerModel> models, MainViewModel mainViewModel)

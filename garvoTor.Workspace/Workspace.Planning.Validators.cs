@@ -1,4 +1,3 @@
-using garvoTor.Workspace;
 using FluentValidation;
 
 namespace garvoTor.Workspace;

@@ -195,7 +195,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 return await ReadSchemaFromDeltaLog(entityFolder, cancellationToken);
             }
 
-            // Step 4: fallback to the parquet schema
+            // Fallback to the parquet schema
             return await ReadSchemaFromParquet(entityFolder, cancellationToken);
         }
 
@@ -210,19 +210,19 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
             var result = new List<SourceFieldModel>();
             string? versionAtCheckpoint = null;
 
-            // Step 1: Find the latest checkpoint
+            // Find the latest checkpoint
             var checkpointFiles = await _fileStorage.ListFiles(new IOPath(entityFolder).Combine(DeltaLogFolderName), "*.checkpoint.parquet", cancellationToken: cancellationToken);
             var lastCheckpointFile = checkpointFiles.OrderByDescending(f => f.Name).FirstOrDefault();
             if (lastCheckpointFile != null)
             {
-                // Step 2: Read the checkpoint parquet stream
+                // Read the checkpoint parquet stream
                 using var ms = await _fileStorage.OpenRead(lastCheckpointFile.Path, cancellationToken);
                 result.AddRange(await ReadCheckpointStream(ms));
                 versionAtCheckpoint = Path.GetFileName((string)lastCheckpointFile).Split('.')[0];
             }
 
             var deltaJsonLogFiles = await GetJsonFiles(entityFolder, versionAtCheckpoint);
-            // Step 3: Read all subsequent .json files (after the checkpoint)
+            // Read all subsequent .json files (after the checkpoint)
             if (!deltaJsonLogFiles.Any())
             {
                 return result; // No json files found

@@ -64,7 +64,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
             var allFiles = await _fileStorage.ListFiles(model.Path, "*.csv", true);
 
             foreach (var file in allFiles)
-                sourceObjects.Add(await ProcessCsvFile(model, (string)file));
+                sourceObjects.Add(await ProcessCsvFile(model, file));
 
             return sourceObjects;
         }
@@ -105,7 +105,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
 
         private async Task<SourceObjectModel> DiscoverCsvFileWithPartitions(IOEntry csvFile, IOPath inputPath, CsvModel model)
         {
-            var sourceObjectModel = await ProcessCsvFile(model, (string)csvFile);
+            var sourceObjectModel = await ProcessCsvFile(model, csvFile);
 
             // Paths are relative to the entity folder, so for a file at
             // entity/year=2024/month=05/x.csv this yields "year=2024/month=05".

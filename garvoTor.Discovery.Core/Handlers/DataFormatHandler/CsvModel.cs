@@ -1,4 +1,3 @@
-using garvoTor.Discovery.Models.DiscoveryModels;
 using garvoTor.Discovery.Models.DiscoveryModels.FlatFileDiscoveryModels;
 
 namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
@@ -27,7 +26,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         public static CsvModel FromCsvAwsModel(CsvAwsModel awsModel) =>
             new()
             {
-                Name = ((BaseDiscoveryModel)awsModel).Name,
+                Name = awsModel.Name,
                 Path = awsModel.Path,
                 PathType = awsModel.PathType,
                 ColumnDelimiter = awsModel.ColumnDelimiter,
@@ -39,7 +38,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         public static CsvModel FromCsvAzureModel(CsvAzureModel azureModel) =>
             new()
             {
-                Name = ((BaseDiscoveryModel)azureModel).Name,
+                Name = azureModel.Name,
                 Path = azureModel.Path,
                 PathType = azureModel.PathType,
                 ColumnDelimiter = azureModel.ColumnDelimiter,
@@ -51,7 +50,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
         public static CsvModel FromCsvDirectoryModel(CsvDirectoryModel directoryModel) =>
             new()
             {
-                Name = ((BaseDiscoveryModel)directoryModel).Name,
+                Name = directoryModel.Name,
                 Path = System.IO.Path.GetFullPath(directoryModel.FilePath),
                 PathType = directoryModel.FilePathType,
                 ColumnDelimiter = directoryModel.ColumnDelimiter,

@@ -218,7 +218,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 // Read the checkpoint parquet stream
                 using var ms = await _fileStorage.OpenRead(lastCheckpointFile.Path, cancellationToken);
                 result.AddRange(await ReadCheckpointStream(ms));
-                versionAtCheckpoint = Path.GetFileName((string)lastCheckpointFile).Split('.')[0];
+                versionAtCheckpoint = Path.GetFileName(lastCheckpointFile).Split('.')[0];
             }
 
             var deltaJsonLogFiles = await GetJsonFiles(entityFolder, versionAtCheckpoint);

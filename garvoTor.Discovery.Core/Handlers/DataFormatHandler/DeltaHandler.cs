@@ -42,10 +42,10 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
             // iterate over all fields
             foreach (var item in metaDataObj)
             {
-                // get logical name
-                var logName = item["metadata"]?["delta.columnMapping.physicalName"]?.Value<string>();
+                // get physical name
+                var physicalName = item["metadata"]?["delta.columnMapping.physicalName"]?.Value<string>();
 
-                // get columns name and type (physical name)
+                // get columns name and type (logical name)
                 var name = item["name"]?.Value<string>();
                 // Nested types are JSON objects, not strings; they take the kind they name, such as
                 // "struct", "array" or "map".
@@ -62,10 +62,10 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 if (name is null) continue;
 
                 // remove existing entry
-                ht.Remove(logName ?? name);
+                ht.Remove(physicalName ?? name);
 
                 // add col to hashtable
-                ht.Add(logName ?? name, (name, type, nullable));
+                ht.Add(physicalName ?? name, (name, type, nullable));
                 #endregion
             }
         }

@@ -383,9 +383,9 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 fieldType = clrType;
             }
 
-            string? innerType = schemaElement?.Precision.ToString();
+            string? precision = schemaElement?.Precision.ToString();
             string? scale = schemaElement?.Scale.ToString();
-            return new SourceFieldModel(field.Name, new Datatype(fieldType, string.Empty, innerType ?? string.Empty, scale ?? string.Empty, field.IsNullable));
+            return new SourceFieldModel(field.Name, new Datatype(fieldType, string.Empty, precision ?? string.Empty, scale ?? string.Empty, field.IsNullable));
         }
 
         private static Dictionary<string, string> GetFieldDescriptionsFromMetadata(List<Parquet.Meta.KeyValue>? keyValueMetadata)
@@ -569,9 +569,9 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
             var match = decimalRegex.Match(typeString);
             if (match.Success && match.Groups.Count == 3)
             {
-                var p = int.Parse(match.Groups[1].Value);
-                var s = int.Parse(match.Groups[2].Value);
-                return (p, s);
+                var precision = int.Parse(match.Groups[1].Value);
+                var scale = int.Parse(match.Groups[2].Value);
+                return (precision, scale);
             }
             return (null, null);
         }

@@ -230,18 +230,18 @@ public class GarvotorApiClient : IGarvotorApiClient
             {
                 // The body is first read as a structured error and falls back to the raw text when
                 // it is not valid JSON.
-                var errorContentNotModified = await response.Content.ReadAsStringAsync();
+                var errorContent = await response.Content.ReadAsStringAsync();
 
                 try
                 {
-                    var errorResponse = JsonSerializer.Deserialize<ApiErrorResponseModel>(errorContentNotModified);
+                    var errorResponse = JsonSerializer.Deserialize<ApiErrorResponseModel>(errorContent);
 
                     _messenger.Send(new LogMessageError($"Failed to upload file. Status code: {response.StatusCode}. Error: {errorResponse?.Exception}"));
 
                 }
                 catch (JsonException)
                 {
-                    _messenger.Send(new LogMessageError($"Failed to upload file. Status code: {response.StatusCode}. Details: {errorContentNotModified}"));
+                    _messenger.Send(new LogMessageError($"Failed to upload file. Status code: {response.StatusCode}. Details: {errorContent}"));
                 }
 
                 return false;

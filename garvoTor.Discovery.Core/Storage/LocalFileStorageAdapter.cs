@@ -41,8 +41,7 @@ public class LocalFileStorageAdapter : IDiscoveryStorageAdapter
 
             if (discoveryFileSchema is XDiscoveryFileSchemaV0 xSchema)
             {
-                var discovery = xSchema.Discovery;
-                _fileSystem.WriteAllText(FileName, discovery.ToYaml());
+                _fileSystem.WriteAllText(FileName, xSchema.Discovery.ToYaml());
                 _messenger.Send(new LogMessageInformation($"Discovery file successfully created at {FileName}"));
                 return Task.FromResult(true);
             }

@@ -112,16 +112,14 @@ namespace garvoTor.Discovery.Core.Handlers.PlatformDiscoveryHandler
             ListObjectsV2Request request = new() { BucketName = _bucketName, Prefix = folderName };
 
             // Every page of keys is read, and the order is newest first.
-            List<string>? result = (await _s3Client.Paginators.ListObjectsV2(request).S3Objects.ToListAsync())
+            return (await _s3Client.Paginators.ListObjectsV2(request).S3Objects.ToListAsync())
                   .Where(o => o.Key.EndsWith(mask)).OrderByDescending(o => o.LastModified)
                   .Select(o => o.Key).ToList();
-            return result;
         }
 
         public async Task<GetObjectResponse> GetFileAsync(string filePath)
         {
-            GetObjectResponse result = await _s3Client.GetObjectAsync(_bucketName, filePath);
-            return result;
+            return await _s3Client.GetObjectAsync(_bucketName, filePath);
         }
 
         public async Task<MemoryStream> LoadFileIntoMemoryStreamAsync(string filePath)

@@ -434,7 +434,7 @@ namespace garvoTor.Discovery.Core.Handlers.DataFormatHandler
                 return files;
             }
 
-            // Extract from "0000000581.json" to "0000000581"
+            // Keep the files after the checkpoint, e.g. "0000000582.json" for checkpoint "0000000581"
             return files.Where((f) => f.Name.CompareTo(checkpoint + ".json") > 0);
         }
 

@@ -1,6 +1,6 @@
 namespace garvoTor.Discovery.Models.DiscoveryFileSchemas;
 
-public class XDiscoveryFileSchemaV0(global::garvoTor.Workspace.Discovery discovery) : IDiscoveryFileSchema
+public class XDiscoveryFileSchemaV0(garvoTor.Workspace.Discovery discovery) : IDiscoveryFileSchema
 {
-    public global::garvoTor.Workspace.Discovery Discovery { get; } = discovery;
+    public garvoTor.Workspace.Discovery Discovery { get; } = discovery;
 }

@@ -163,7 +163,7 @@ public class ApiStorageAdapterModel : ObservableObject, INotifyDataErrorInfo
             {
                 if (validationResult.ErrorMessage != null)
                 {
-                    _errors[propertyName]?.Add(validationResult.ErrorMessage);
+                    _errors[propertyName].Add(validationResult.ErrorMessage);
                 }
             }
         }

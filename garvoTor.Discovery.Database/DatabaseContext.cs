@@ -284,8 +284,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
     /// </summary>
     private string GetUnsupportedTypeErrorMessage<T>()
     {
-        const string unsupportedEntityTypeError = "Unsupported entity type for collection name retrieval: ";
-        var message = unsupportedEntityTypeError + typeof(T).Name;
+        var message = "Unsupported entity type for collection name retrieval: " + typeof(T).Name;
 
         _messenger.Send(new LogMessageError(message));
         return "Unsupported entity type for collection name retrieval.";
@@ -323,8 +322,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
     /// </summary>
     public virtual List<TEntity> Set<TEntity>() where TEntity : IDiscoveryModel
     {
-        var result = GetSet(typeof(TEntity));
-        return (List<TEntity>)result;
+        return (List<TEntity>)GetSet(typeof(TEntity));
     }
 
     private object GetSet(Type type)
@@ -397,8 +395,7 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
     private string GetUnsupportedSetTypeErrorMessage(Type type)
     {
-        const string unsupportedEntityTypeError = "Unsupported entity type for GetSet operation: ";
-        var message = unsupportedEntityTypeError + type.Name;
+        var message = "Unsupported entity type for GetSet operation: " + type.Name;
 
         _messenger.Send(new LogMessageError(message));
         return "Unsupported entity type.";

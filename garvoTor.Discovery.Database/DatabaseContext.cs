@@ -607,9 +607,9 @@ public class DatabaseContext(SettingsManager settingsManager, IMessenger messeng
 
                 if (verifiedEntity is null || verifiedEntity.Id != entity.Id)
                 {
-                    var processErrorMessage = $"Data integrity check failed for entity {entity.Id} in {directoryName}";
-                    _messenger.Send(new LogMessageError(processErrorMessage));
-                    throw new InvalidOperationException(processErrorMessage);
+                    var integrityErrorMessage = $"Data integrity check failed for entity {entity.Id} in {directoryName}";
+                    _messenger.Send(new LogMessageError(integrityErrorMessage));
+                    throw new InvalidOperationException(integrityErrorMessage);
                 }
 
                 // Replace the target file

@@ -304,15 +304,15 @@ public class MainCliModel : IMainCliModel
             {
                 // The lookup matches on Id only, so if duplicates exist, just the first one is
                 // removed.
-                var UnityCatalogCliModel = UnityCatalogCliModels.FirstOrDefault(x => x.Id == message.Model.Id);
-                if (UnityCatalogCliModel is null)
+                var unityCatalogCliModel = UnityCatalogCliModels.FirstOrDefault(x => x.Id == message.Model.Id);
+                if (unityCatalogCliModel is null)
                 {
                     // An Id that is not in the collection leaves it unchanged. It also returns
                     // before the informational log line, so such a notice is not logged.
                     return;
                 }
 
-                UnityCatalogCliModels.Remove(UnityCatalogCliModel);
+                UnityCatalogCliModels.Remove(unityCatalogCliModel);
             }
 
             // This line is reached for every event kind except a Deleted notice whose Id was not
@@ -856,8 +856,8 @@ public class MainCliModel : IMainCliModel
             case MySqlCliModel mySqlCliModel:
                 _ = _mySqlService.DeleteAsync(mySqlCliModel.Model);
                 break;
-            case PostgreSqlCliModel postgreSqlModel:
-                _ = _postgreSqlService.DeleteAsync(postgreSqlModel.Model);
+            case PostgreSqlCliModel postgreSqlCliModel:
+                _ = _postgreSqlService.DeleteAsync(postgreSqlCliModel.Model);
                 break;
             case OracleCliModel oracleCliModel:
                 _ = _oracleService.DeleteAsync(oracleCliModel.Model);
@@ -912,8 +912,8 @@ public class MainCliModel : IMainCliModel
             case MySqlCliModel mySqlCliModel:
                 await _mySqlService.DeleteAsync(mySqlCliModel.Model);
                 break;
-            case PostgreSqlCliModel postgreSqlModel:
-                await _postgreSqlService.DeleteAsync(postgreSqlModel.Model);
+            case PostgreSqlCliModel postgreSqlCliModel:
+                await _postgreSqlService.DeleteAsync(postgreSqlCliModel.Model);
                 break;
             case OracleCliModel oracleCliModel:
                 await _oracleService.DeleteAsync(oracleCliModel.Model);

@@ -50,7 +50,7 @@ public class MainCliModelFactory : IMainCliModelFactory
     /// Null until the first GetMainCliModelAsync call finishes construction; after that it holds
     /// the one cached instance for the life of this factory.
     /// </summary>
-    private MainCliModel _mainViewModel;
+    private MainCliModel _mainCliModel;
 
     public MainCliModelFactory(
         IService<CsvDirectoryModel> csvDirectoryService,
@@ -124,7 +124,7 @@ public class MainCliModelFactory : IMainCliModelFactory
     /// Returns null if GetMainCliModelAsync has not yet been called, so callers that may run first
     /// must handle that rather than assume an initialized model.
     /// </summary>
-    public MainCliModel CachedInstance => _mainViewModel;
+    public MainCliModel CachedInstance => _mainCliModel;
 
     /// <summary>
     /// Lazily creates and initializes the main model once; later calls return the cached instance
@@ -134,9 +134,9 @@ public class MainCliModelFactory : IMainCliModelFactory
     {
         // Reusing the existing instance keeps every caller on the same model and avoids repeating
         // initialization work.
-        if (_mainViewModel is not null)
+        if (_mainCliModel is not null)
         {
-            return _mainViewModel;
+            return _mainCliModel;
         }
 
         // The argument order must match the MainCliModel constructor exactly; several parameters
@@ -177,7 +177,7 @@ public class MainCliModelFactory : IMainCliModelFactory
         // half-initialized instance; if InitializeAsync throws, the next call starts afresh.
         await mainCliModel.InitializeAsync();
 
-        _mainViewModel = mainCliModel;
-        return _mainViewModel;
+        _mainCliModel = mainCliModel;
+        return _mainCliModel;
     }
 }

@@ -218,7 +218,7 @@ public class MainCliModel : IMainCliModel
     {
         try
         {
-            // Refreshed and Modified events land here. Without this clear, every refresh would
+            // Refreshed and Updated events land here. Without this clear, every refresh would
             // append a second copy of each configuration.
             var reloaded = new ObservableCollection<TCliModel>();
             await LoadCollectionAsync(service, reloaded, factory);
@@ -282,9 +282,9 @@ public class MainCliModel : IMainCliModel
 
     private void RegisterUnityCatalogMessageHandler()
     {
-        // Every handler below follows the same rules. Created appends the new model and does not
+        // Every handler below follows the same rules. Added appends the new model and does not
         // check whether that Id is already present, so a repeated notice produces a duplicate
-        // entry. Modified and Refreshed reload the whole collection from the service. Deleted
+        // entry. Updated and Refreshed reload the whole collection from the service. Deleted
         // removes the first entry with a matching Id.
         _messenger.Register<ModelMessage<UnityCatalogModel>>(this, async (_, message) =>
         {
@@ -295,7 +295,7 @@ public class MainCliModel : IMainCliModel
 
             if (message.Event == ModelEvent.Updated || message.Event == ModelEvent.Refreshed)
             {
-                // The await means that, for a Modified or Refreshed notice, the log line below
+                // The await means that, for an Updated or Refreshed notice, the log line below
                 // runs only after the reload has finished.
                 await RefreshCollectionAsync(_unityCatalogService, UnityCatalogCliModels, _unityCatalogCliModelFactory);
             }
@@ -969,7 +969,7 @@ public class MainCliModel : IMainCliModel
 
     /// <summary>
     /// Sums the entry counts of all fourteen collections. For example, with 3 local CSV, 2 SQL
-    /// Server and 0 of everything else, the result is 5. Duplicates added by repeated Created
+    /// Server and 0 of everything else, the result is 5. Duplicates added by repeated Added
     /// notices are counted as separate entries.
     /// </summary>
     private int GetDiscoveryConfigurationCountIntern()

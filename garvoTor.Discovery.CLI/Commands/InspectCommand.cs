@@ -118,7 +118,7 @@ public class InspectCommand : Command
             Console.WriteLine($"Properties for discovery type '{discoveryType}':");
             Console.WriteLine();
 
-            ConsoleTable model = new ConsoleTable("Property Name", "Data Type", "Required", "Sensitive");
+            ConsoleTable table = new ConsoleTable("Property Name", "Data Type", "Required", "Sensitive");
             // Only public properties are listed, including inherited ones, in reflection order.
             foreach (PropertyInfo property in discoveryModelType.GetProperties())
             {
@@ -135,11 +135,11 @@ public class InspectCommand : Command
                 bool isSensitive = property.GetCustomAttribute<JsonIgnoreAttribute>() != null;
                 bool isRequired = property.GetCustomAttribute<Discovery.Validation.RequiredValidationAttribute>() != null;
 
-                model.AddRow(property.Name, property.PropertyType.Name, isRequired ? "Yes" : "No", isSensitive ? "Yes" : "No");
+                table.AddRow(property.Name, property.PropertyType.Name, isRequired ? "Yes" : "No", isSensitive ? "Yes" : "No");
             }
 
             // Show lookup references in the CLI model only properties marked with LookupReferenceAttribute
-            model.Write();
+            table.Write();
             Console.WriteLine();
 
             // Lookup properties must be static. GetValue(null) below throws on an instance

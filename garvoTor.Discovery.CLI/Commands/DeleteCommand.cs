@@ -84,21 +84,21 @@ public class DeleteCommand : Command
             }
 
             // Delete all matching configurations
-            foreach (var viewModel in foundDiscoveryConfigurations)
+            foreach (var cliModel in foundDiscoveryConfigurations)
             {
                 // Each deletion has its own try so one failure is logged and the remaining matches
                 // are still attempted.
                 try
                 {
-                    Console.WriteLine($"Deleting configuration '{viewModel.Name}' ({viewModel.DiscoveryType()})...");
+                    Console.WriteLine($"Deleting configuration '{cliModel.Name}' ({cliModel.DiscoveryType()})...");
 
-                    await _mainCliModel.DeleteConfigurationAsync(viewModel);
+                    await _mainCliModel.DeleteConfigurationAsync(cliModel);
 
-                    Console.WriteLine($"Successfully deleted configuration '{viewModel.Name}'");
+                    Console.WriteLine($"Successfully deleted configuration '{cliModel.Name}'");
                 }
                 catch (Exception ex)
                 {
-                    _messenger.Send(new LogMessageError($"Error deleting '{viewModel.Name}' ({viewModel.DiscoveryType()}).", ex));
+                    _messenger.Send(new LogMessageError($"Error deleting '{cliModel.Name}' ({cliModel.DiscoveryType()}).", ex));
                 }
             }
         }

@@ -188,10 +188,10 @@ namespace garvoTor.Discovery.CLI.Commands
         /// are applied and a help text is printed instead. Loading then still runs and will likely
         /// fail.
         /// </summary>
-        private void ApplySensitiveProperties(ICliModel viewModel, Dictionary<string, string> sensitiveProperties)
+        private void ApplySensitiveProperties(ICliModel cliModel, Dictionary<string, string> sensitiveProperties)
         {
             // Get the Model property
-            var model = GetModelFromCliModel(viewModel);
+            var model = GetModelFromCliModel(cliModel);
             if (model == null)
                 return;
 
@@ -202,13 +202,13 @@ namespace garvoTor.Discovery.CLI.Commands
             {
                 _messenger.Send(
                     new LogMessageInformation(
-                        $"No sensitive information properties found for discovery configuration {viewModel.Name}"));
+                        $"No sensitive information properties found for discovery configuration {cliModel.Name}"));
                 return;
             }
 
             _messenger.Send(
                 new LogMessageInformation(
-                    $"Found {sensitiveProps.Count} required and sensitive information properties for discovery configuration {viewModel.Name}: {string.Join(", ", sensitiveProps.Select(p => p.Name))}"));
+                    $"Found {sensitiveProps.Count} required and sensitive information properties for discovery configuration {cliModel.Name}: {string.Join(", ", sensitiveProps.Select(p => p.Name))}"));
 
             // Check for missing required sensitive properties
             var missingProps = sensitiveProps.Where(p => !sensitiveProperties.ContainsKey(p.Name)).ToList();
@@ -218,9 +218,9 @@ namespace garvoTor.Discovery.CLI.Commands
                 Console.WriteLine();
                 _messenger.Send(
                     new LogMessageInformation(
-                        $"Missing {missingProps.Count} required and sensitive information properties for discovery configuration {viewModel.Name}"));
+                        $"Missing {missingProps.Count} required and sensitive information properties for discovery configuration {cliModel.Name}"));
 
-                Console.WriteLine($"Please provide these sensitive properties for {viewModel.Name} ({viewModel.DiscoveryType()}):");
+                Console.WriteLine($"Please provide these sensitive properties for {cliModel.Name} ({cliModel.DiscoveryType()}):");
                 foreach (var prop in missingProps)
                 {
                     Console.WriteLine($"  - {prop.Name}");
@@ -263,14 +263,14 @@ namespace garvoTor.Discovery.CLI.Commands
         /// Unknown keys and bad values are logged and skipped; the remaining keys are still
         /// applied.
         /// </summary>
-        private void ApplyApiStorageAdapterProperties(ICliModel viewModel, Dictionary<string, string> properties)
+        private void ApplyApiStorageAdapterProperties(ICliModel cliModel, Dictionary<string, string> properties)
         {
             // Skip if no properties are provided
             if (properties.Count == 0)
                 return;
 
             // Get the ApiStorageAdapterModel
-            var model = GetApiStorageAdapterModelFromCliModel(viewModel);
+            var model = GetApiStorageAdapterModelFromCliModel(cliModel);
 
             if (model == null)
                 return;
@@ -322,10 +322,10 @@ namespace garvoTor.Discovery.CLI.Commands
         /// Called after a failure that looks credential-related. Unlike the missing-property check,
         /// it lists every secret property, including any that were already supplied.
         /// </summary>
-        private void DisplaySensitivePropertiesHelp(ICliModel viewModel)
+        private void DisplaySensitivePropertiesHelp(ICliModel cliModel)
         {
             // Get the Model property
-            var model = GetModelFromCliModel(viewModel);
+            var model = GetModelFromCliModel(cliModel);
             if (model == null)
                 return;
 
@@ -336,7 +336,7 @@ namespace garvoTor.Discovery.CLI.Commands
                 return;
 
             Console.WriteLine();
-            Console.WriteLine($"This error might be related to missing sensitive properties for {viewModel.Name} ({viewModel.DiscoveryType()}).");
+            Console.WriteLine($"This error might be related to missing sensitive properties for {cliModel.Name} ({cliModel.DiscoveryType()}).");
             Console.WriteLine("The following sensitive properties are required but not stored in the configuration. They need to be provided by the user in the discover command:");
             foreach (var prop in sensitiveProps)
             {

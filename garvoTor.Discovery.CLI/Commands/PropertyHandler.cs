@@ -165,8 +165,8 @@ public static class PropertyHandler
     private static Dictionary<string, string> ReadJsonFile(string filePath)
     {
         string jsonContent = File.ReadAllText(filePath);
-        using JsonDocument? document = JsonDocument.Parse(jsonContent);
-        Dictionary<string, string>? result = new Dictionary<string, string>();
+        using JsonDocument document = JsonDocument.Parse(jsonContent);
+        Dictionary<string, string> result = new Dictionary<string, string>();
 
         foreach (JsonProperty property in document.RootElement.EnumerateObject())
         {
@@ -199,9 +199,9 @@ public static class PropertyHandler
 
     private static Dictionary<string, string> ReadXmlFile(string filePath)
     {
-        XmlDocument? doc = new XmlDocument();
+        XmlDocument doc = new XmlDocument();
         doc.Load(filePath);
-        Dictionary<string, string>? result = new Dictionary<string, string>();
+        Dictionary<string, string> result = new Dictionary<string, string>();
 
         // Assuming a simple XML structure with direct child elements
         foreach (XmlNode node in doc.DocumentElement!.ChildNodes)

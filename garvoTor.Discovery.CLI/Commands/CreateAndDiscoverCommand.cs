@@ -221,8 +221,8 @@ public class CreateAndDiscoverCommand : Command
         }
 
         // Process command line API connection attributes
-        var commandLineApiConnectionAttributePropertyValues = PropertyHandler.ParseCommandLineProperties(options.ApiConnectionAttributes);
-        allApiConnectionProperties = PropertyHandler.MergeProperties(allApiConnectionProperties, commandLineApiConnectionAttributePropertyValues);
+        var commandLineApiConnectionProperties = PropertyHandler.ParseCommandLineProperties(options.ApiConnectionAttributes);
+        allApiConnectionProperties = PropertyHandler.MergeProperties(allApiConnectionProperties, commandLineApiConnectionProperties);
 
         // Only the general properties are applied to the configuration; sensitive and API
         // connection properties are never set on the model and are passed only to the discovery

@@ -31,7 +31,7 @@ public class OracleService : BaseService<OracleModel>
     /// <returns></returns>
     public override async Task<SourceSystemModel> LoadSourceSystemDataAsync(OracleModel model)
     {
-        var siemodel = new SourceSystemModel(
+        var sourceSystemModel = new SourceSystemModel(
             Guid.NewGuid().ToString(), model.Name, "Oracle", "Oracle");
 
         var connectionString = _connectionStringBuilder.BuildConnectionString(model);
@@ -66,7 +66,7 @@ public class OracleService : BaseService<OracleModel>
             {
                 if (sourceObject != null)
                 {
-                    siemodel.SourceObjectModels.Add(sourceObject);
+                    sourceSystemModel.SourceObjectModels.Add(sourceObject);
                 }
 
                 currentTable = tableName;
@@ -83,10 +83,10 @@ public class OracleService : BaseService<OracleModel>
         // adds nothing.
         if (sourceObject != null)
         {
-            siemodel.SourceObjectModels.Add(sourceObject);
+            sourceSystemModel.SourceObjectModels.Add(sourceObject);
         }
 
-        return siemodel;
+        return sourceSystemModel;
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
     /// <returns></returns>
     public override async Task<SourceSystemModel> LoadSourceSystemDataAsync(PostgreSqlModel model)
     {
-        var siemodel = new SourceSystemModel(
+        var sourceSystemModel = new SourceSystemModel(
             Guid.NewGuid().ToString(), model.Name, "PostgreSQL", "PostgreSQL");
         var connectionString = _connectionStringBuilder.BuildConnectionString(model);
         // With no schema given, every schema except the two system catalogs is read; quotes in a
@@ -77,11 +77,11 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
             {
                 Description = r["description"] == DBNull.Value ? null : (string)r["description"]
             };
-        siemodel.SourceObjectModels.AddRange(objects);
+        sourceSystemModel.SourceObjectModels.AddRange(objects);
 
         // Fields are matched on schema and name together, since the same table name may occur in
         // several schemas.
-        foreach (var so in siemodel.SourceObjectModels)
+        foreach (var so in sourceSystemModel.SourceObjectModels)
         {
             var fields = from r in dataSet.Tables[1].AsEnumerable()
                 where (string)r["table_schema"] == so.Schema && (string)r["table_name"] == so.Name && r["column_name"] != DBNull.Value
@@ -89,7 +89,7 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
             so.SourceFieldModels.AddRange(fields.Select(r => ProcessSourceFieldModel(r)));
         }
 
-        return siemodel;
+        return sourceSystemModel;
     }
 
     /// <summary>

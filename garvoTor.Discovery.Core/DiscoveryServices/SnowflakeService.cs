@@ -34,7 +34,7 @@ public class SnowflakeService : BaseService<SnowflakeModel>
     /// <returns></returns>
     public override async Task<SourceSystemModel> LoadSourceSystemDataAsync(SnowflakeModel model)
     {
-        var siemodel = new SourceSystemModel(
+        var sourceSystemModel = new SourceSystemModel(
             Guid.NewGuid().ToString(), model.Name, "Snowflake", "Snowflake");
 
         try
@@ -46,7 +46,7 @@ public class SnowflakeService : BaseService<SnowflakeModel>
                 // skipped.
                 if (!await reader.ReadAsync())
                 {
-                    return siemodel;
+                    return sourceSystemModel;
                 }
 
                 var tableSchema = reader.GetString(9); //TABLE_SCHEMA
@@ -63,7 +63,7 @@ public class SnowflakeService : BaseService<SnowflakeModel>
                     // each object's columns adjacent.
                     if (newTableSchema + newTableName != tableSchema + tableName)
                     {
-                        siemodel.SourceObjectModels.Add(sourceObject);
+                        sourceSystemModel.SourceObjectModels.Add(sourceObject);
                         tableSchema = newTableSchema;
                         tableName = newTableName;
                         sourceObject = new SourceObjectModel(tableName, tableSchema);
@@ -72,7 +72,7 @@ public class SnowflakeService : BaseService<SnowflakeModel>
                     sourceObject.SourceFieldModels.Add(ProcessSnowflakeSourceFieldModel(reader));
                 }
 
-                siemodel.SourceObjectModels.Add(sourceObject);
+                sourceSystemModel.SourceObjectModels.Add(sourceObject);
             }
 
             // Key columns are read once the table reader has given back its pooled session; they
@@ -83,7 +83,7 @@ public class SnowflakeService : BaseService<SnowflakeModel>
                 while (await readerPkColumns.ReadAsync())
                 {
                     var tableName = (string)readerPkColumns["table_name"];
-                    var table = siemodel.SourceObjectModels.Find(som => som.Name == tableName);
+                    var table = sourceSystemModel.SourceObjectModels.Find(som => som.Name == tableName);
                     if (table != null)
                     {
                         string columnName = (string)readerPkColumns["column_name"];
@@ -102,7 +102,7 @@ public class SnowflakeService : BaseService<SnowflakeModel>
             throw;
         }
 
-        return siemodel;
+        return sourceSystemModel;
     }
 
     /// <summary>

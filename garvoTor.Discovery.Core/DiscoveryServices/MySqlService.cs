@@ -60,16 +60,16 @@ public class MySqlService : BaseService<MySqlModel>
 
         while (await dataReader.ReadAsync())
         {
-            string tableSchema2 = dataReader.GetString(0);
-            string tableName2 = dataReader.GetString(1);
+            string newTableSchema = dataReader.GetString(0);
+            string newTableName = dataReader.GetString(1);
             // Rows arrive sorted by schema and table, so a change of key closes the current table.
             // The two names are joined with no separator, so distinct pairs that join to the same
             // text would be merged.
-            if (tableSchema2 + tableName2 != tableSchema + tableName)
+            if (newTableSchema + newTableName != tableSchema + tableName)
             {
                 sourceSystemModel.SourceObjectModels.Add(sourceObject);
-                tableSchema = tableSchema2;
-                tableName = tableName2;
+                tableSchema = newTableSchema;
+                tableName = newTableName;
                 sourceObject = new(tableName, tableSchema);
             }
             sourceObject.SourceFieldModels.Add(ProcessSourceField(dataReader));

@@ -148,9 +148,9 @@ public class OracleService : BaseService<OracleModel>
             // For example "timestamp(6) with time zone" becomes "timestamp with time zone"; the
             // fractional-second digits are carried in the scale column, so they move into
             // precision.
-            var postStart = datatype.IndexOf('(');
-            var postEnd = datatype.IndexOf(')');
-            datatype = datatype.Remove(postStart, postEnd - postStart + 1);
+            var openParenIndex = datatype.IndexOf('(');
+            var closeParenIndex = datatype.IndexOf(')');
+            datatype = datatype.Remove(openParenIndex, closeParenIndex - openParenIndex + 1);
 
             precision = scale;
             scale = string.Empty;

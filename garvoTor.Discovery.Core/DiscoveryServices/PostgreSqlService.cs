@@ -81,12 +81,12 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
 
         // Fields are matched on schema and name together, since the same table name may occur in
         // several schemas.
-        foreach (var so in sourceSystemModel.SourceObjectModels)
+        foreach (var sourceObjectModel in sourceSystemModel.SourceObjectModels)
         {
             var fields = from r in dataSet.Tables[1].AsEnumerable()
-                where (string)r["table_schema"] == so.Schema && (string)r["table_name"] == so.Name && r["column_name"] != DBNull.Value
+                where (string)r["table_schema"] == sourceObjectModel.Schema && (string)r["table_name"] == sourceObjectModel.Name && r["column_name"] != DBNull.Value
                 select r;
-            so.SourceFieldModels.AddRange(fields.Select(r => ProcessSourceFieldModel(r)));
+            sourceObjectModel.SourceFieldModels.AddRange(fields.Select(r => ProcessSourceFieldModel(r)));
         }
 
         return sourceSystemModel;
@@ -104,13 +104,13 @@ public class PostgreSqlService : BaseService<PostgreSqlModel>
 
         await connection.OpenAsync();
 
-        var da = CreateDataAdapter(query, connection);
+        var adapter = CreateDataAdapter(query, connection);
 
-        var ds = new DataSet();
+        var dataSet = new DataSet();
         // The adapter fills one DataTable per statement, in statement order, which the table
         // indexes above depend on.
-        da.Fill(ds);
-        return ds;
+        adapter.Fill(dataSet);
+        return dataSet;
     }
 
     /// <summary>

@@ -57,11 +57,11 @@ public class SqlServerService : BaseService<SqlServerModel>
                     ORDER BY s.name, t.name, cc.ORDINAL_POSITION
             """;
 
-        var modelSet = await ExecuteQueryAsync(connectionString, query);
+        var dataSet = await ExecuteQueryAsync(connectionString, query);
 
         // The description column comes from a left join, so it is DBNull when a table has no
         // MS_Description property.
-        sourceSystemModel.SourceObjectModels.AddRange(modelSet.Tables[0].AsEnumerable().Select(r =>
+        sourceSystemModel.SourceObjectModels.AddRange(dataSet.Tables[0].AsEnumerable().Select(r =>
             new SourceObjectModel((string)r["name"], (string)r["table_schema"])
             {
                 Description = r["description"] == DBNull.Value ? null : (string)r["description"]
@@ -71,7 +71,7 @@ public class SqlServerService : BaseService<SqlServerModel>
         {
             // Columns are matched to their table by schema and name. A table with no matching rows
             // ends up with no fields and is later left out of the discovery file.
-            var rows = from r in modelSet.Tables[1].AsEnumerable()
+            var rows = from r in dataSet.Tables[1].AsEnumerable()
                     where (string)r["TableSchema"] == sourceObjectModel.Schema && (string?)r["TableName"] == sourceObjectModel.Name
                     select r;
 

@@ -96,7 +96,7 @@ public class DiscoveryFileGeneratorV1 : IDiscoveryFileGenerator
 
         _messenger.Send(new LogMessageDebug($"Generating discovery file for source system {sourceSystemModel.SourceSystemName} with version {version}."));
 
-        var discovery = new global::garvoTor.Workspace.Discovery()
+        var discovery = new garvoTor.Workspace.Discovery()
         {
             // Every generated file gets a new id and a UTC timestamp, so repeated runs never
             // produce identical files.

@@ -25,14 +25,14 @@ public partial class UnityCatalogService : BaseService<UnityCatalogModel>
 
         try
         {
-            httpClient.DefaultRequestHeaders.Authorization = new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", model.PersonalAccessToken);
+            httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", model.PersonalAccessToken);
             httpClient.BaseAddress = new Uri(model.WorkspaceUrl);
 
             // Check if catalog exists
             var catalogResponse = await httpClient.GetAsync($"/api/2.1/unity-catalog/catalogs/{model.CatalogName}");
             // A missing catalog or schema gets its own exception, so it is reported apart from
             // other HTTP failures.
-            if (catalogResponse.StatusCode == global::System.Net.HttpStatusCode.NotFound)
+            if (catalogResponse.StatusCode == System.Net.HttpStatusCode.NotFound)
             {
                 Console.WriteLine("Catalog not exists!");
                 throw new InvalidOperationException("Catalog not exists!");
@@ -44,7 +44,7 @@ public partial class UnityCatalogService : BaseService<UnityCatalogModel>
 
             // Check if schema exists
             var schemaResponse = await httpClient.GetAsync($"/api/2.1/unity-catalog/schemas/{model.CatalogName}.{model.SchemaName}");
-            if (schemaResponse.StatusCode == global::System.Net.HttpStatusCode.NotFound)
+            if (schemaResponse.StatusCode == System.Net.HttpStatusCode.NotFound)
             {
                 Console.WriteLine("Schema not exists!");
                 throw new InvalidOperationException("Schema not exists!");

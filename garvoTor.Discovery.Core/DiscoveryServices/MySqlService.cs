@@ -142,7 +142,6 @@ public class MySqlService : BaseService<MySqlModel>
         bool isNullable = reader.GetString(3).Equals("YES");
         bool isPrimaryKey = reader.GetString(8).Equals("YES");
 
-        SourceFieldModel sourceField = new(fieldName, new Datatype(dataType, maxLength, precision, scale, isNullable), isPrimaryKey);
-        return sourceField;
+        return new SourceFieldModel(fieldName, new Datatype(dataType, maxLength, precision, scale, isNullable), isPrimaryKey);
     }
 }

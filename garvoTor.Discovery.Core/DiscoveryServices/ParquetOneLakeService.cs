@@ -35,10 +35,7 @@ public class ParquetOneLakeService : BaseService<ParquetOneLakeModel>
         var credential = CreateCredential(model);
         var fileStorage = CreateFileStorage(credential, model.Workspace);
         ParquetDeltaHandler parquetDeltaHandler = new(fileStorage);
-        var sourceSystemModel =
-            await parquetDeltaHandler.Handle(model.Name, model.FilePath, model.FilePathType);
-
-        return sourceSystemModel;
+        return await parquetDeltaHandler.Handle(model.Name, model.FilePath, model.FilePathType);
     }
 
     /// <summary>

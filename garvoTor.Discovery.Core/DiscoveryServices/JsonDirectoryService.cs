@@ -87,7 +87,7 @@ public class JsonDirectoryService(IDiscoveryFileGenerator generator,
         {
             // The delimiter is written out so that consumers can split nested field names again.
             sourceObjectModel.Attributes = [
-                new Attributes("NestedJsonDelimiter", $"{_delimiter}")
+                new Attributes("NestedJsonDelimiter", _delimiter)
             ];
         }
         return sourceObjectModel;
@@ -209,11 +209,11 @@ public class JsonDirectoryService(IDiscoveryFileGenerator generator,
         List<Attributes> attributes = [];
         if (!string.IsNullOrEmpty(_delimiter))
         {
-            if (fullPropertyName.Contains($"{_delimiter}"))
+            if (fullPropertyName.Contains(_delimiter))
             {
                 // The parent term is the part before the last delimiter: "a.b.c" yields "a.b".
-                var parentName = $"{fullPropertyName[..fullPropertyName.LastIndexOf(_delimiter, StringComparison.Ordinal)]}";
-                attributes.Add(new Attributes("ParentTerm", $"{parentName}"));
+                var parentName = fullPropertyName[..fullPropertyName.LastIndexOf(_delimiter, StringComparison.Ordinal)];
+                attributes.Add(new Attributes("ParentTerm", parentName));
             }
         }
 

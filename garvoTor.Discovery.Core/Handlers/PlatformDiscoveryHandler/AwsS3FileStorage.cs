@@ -32,7 +32,6 @@ internal class AwsS3FileStorage : BaseFileStorage
 
     public override async Task<List<IOEntry>> ListDirectories(IOPath path = null, bool recurse = false, CancellationToken cancellationToken = default)
     {
-        var delimiter = "/";
         // A root path lists from the start of the bucket with no prefix.
         var prefix = IOPath.IsRoot(path) ? null : path?.NLWTS;
 
@@ -46,7 +45,7 @@ internal class AwsS3FileStorage : BaseFileStorage
             {
                 BucketName = _bucketName,
                 Prefix = prefix,
-                Delimiter = delimiter,
+                Delimiter = "/",
                 ContinuationToken = continuationToken
             };
 

@@ -43,6 +43,18 @@ def file_time(timestamp):
     return str(int(timestamp * 10_000_000) + 116444736000000000)
 
 
+def path_headers(stat, is_dir):
+    # The properties the service sends for a path, on HEAD and on a read.
+    return {
+        "Last-Modified": http_date(stat.st_mtime),
+        "ETag": '"0x%X"' % stat.st_mtime_ns,
+        "x-ms-creation-time": http_date(stat.st_ctime),
+        "x-ms-blob-type": "BlockBlob",
+        "x-ms-resource-type": "directory" if is_dir else "file",
+        "Content-Type": "application/octet-stream",
+    }
+
+
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
 
@@ -125,15 +137,8 @@ class Handler(BaseHTTPRequestHandler):
             return
         stat = os.stat(local)
         is_dir = os.path.isdir(local)
-        headers = {
-            "Last-Modified": http_date(stat.st_mtime),
-            "ETag": '"0x%X"' % stat.st_mtime_ns,
-            "x-ms-creation-time": http_date(stat.st_ctime),
-            "x-ms-blob-type": "BlockBlob",
-            "x-ms-resource-type": "directory" if is_dir else "file",
-            "Content-Type": "application/octet-stream",
-            "Content-Length": "0" if is_dir else str(stat.st_size),
-        }
+        headers = path_headers(stat, is_dir)
+        headers["Content-Length"] = "0" if is_dir else str(stat.st_size)
         if is_dir:
             headers["x-ms-meta-hdi_isfolder"] = "true"
         self.send(200, headers)
@@ -183,15 +188,8 @@ class Handler(BaseHTTPRequestHandler):
     def read_file(self, local):
         stat = os.stat(local)
         size = stat.st_size
-        headers = {
-            "Last-Modified": http_date(stat.st_mtime),
-            "ETag": '"0x%X"' % stat.st_mtime_ns,
-            "x-ms-creation-time": http_date(stat.st_ctime),
-            "x-ms-blob-type": "BlockBlob",
-            "x-ms-resource-type": "file",
-            "Content-Type": "application/octet-stream",
-            "Accept-Ranges": "bytes",
-        }
+        headers = path_headers(stat, False)
+        headers["Accept-Ranges"] = "bytes"
         wanted = self.headers.get("x-ms-range") or self.headers.get("Range")
         with open(local, "rb") as f:
             if not wanted:
